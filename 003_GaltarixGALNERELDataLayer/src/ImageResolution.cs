@@ -1,0 +1,12 @@
+namespace Galtarix.GALNEREL.DataLayer
+{
+  /// <summary>
+  /// Not a DataContract; members number from zero in declaration order.
+  /// </summary>
+  public enum ImageResolution
+  {
+    ThumbnailRes,
+    LowRes,
+    HiRes,
+  }
+}
