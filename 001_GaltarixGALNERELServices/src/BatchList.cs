@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Web;
+using Galtarix.GALNEREL.DataLayer;
 
 namespace Galtarix.GALNEREL.Services
 {

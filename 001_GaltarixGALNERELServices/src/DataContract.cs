@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Runtime.Serialization;
-using Galtarix.Mailroom.DataLayer;
 using Galtarix.Cascade.XDoc;
 
 namespace Galtarix.GALNEREL.Services

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Galtarix.Cascade.XDoc;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services.Resources;
 using Galtarix.Mailroom.NewSamples;
 using Galtarix.Mailroom.Reporting;
@@ -12,7 +13,7 @@ using System.Runtime.Serialization;
 namespace Galtarix.GALNEREL.Services
 {
     [DataContract]
-    public class Document: DocumentBase
+    public partial class Document: DocumentBase
     {
         private CscXDocument xDoc;
         private LoginModule _loginModule;
@@ -129,7 +130,7 @@ namespace Galtarix.GALNEREL.Services
             this.ChangeTracker = new DocumentChangeTracker(this);
             loadDataFromXdocInfo(batch);
             //load OL data
-            if (loginModule == LoginModule.Classification)
+            if (loginModule == LoginModule.Validation)
             {
                 loadOnlineLearningData();
             }
@@ -271,9 +272,7 @@ namespace Galtarix.GALNEREL.Services
         {
             switch (_loginModule)
             {
-                case LoginModule.NoModule:
-                    break;
-                case LoginModule.Classification:
+                case LoginModule.Validation:
                 case LoginModule.Verification:
                     loadFieldsFromXdoc(docClass);
                     break;
@@ -316,7 +315,7 @@ namespace Galtarix.GALNEREL.Services
         {
             switch (_loginModule)
             {
-                case LoginModule.Classification:
+                case LoginModule.Validation:
                     // Validity follows the module: classification uses the per-instance flag,
                     // verification the verified flag, and every other module counts as valid.
                     Valid = XDoc.get_ValidForInstance(_layoutInstance);
@@ -512,7 +511,7 @@ namespace Galtarix.GALNEREL.Services
         public List<Annotation> UpdateAnnotations()
         {
             // Annotations are currently only applicable in the classification and verification moduels.
-            if ((_loginModule == LoginModule.Classification) ||
+            if ((_loginModule == LoginModule.Validation) ||
                 (_loginModule == LoginModule.Verification))
             {
                 // The list is rebuilt from the XDoc on every call. In other modules it is returned
@@ -549,7 +548,7 @@ namespace Galtarix.GALNEREL.Services
 
             switch (_loginModule)
             {
-                case LoginModule.Classification:
+                case LoginModule.Validation:
                     Valid = XDocInfo.get_ValidForInstance(_layoutInstance);
                     break;
                 case LoginModule.Verification:
@@ -563,7 +562,7 @@ namespace Galtarix.GALNEREL.Services
             this.DocClassName = XDocInfo.ExtractionClass;
             // A new GUID is generated per construction, so the ID is not stable across reloads of
             // the same XDoc.
-            this.ID = Utils.GenerateGUID().ToString();
+            this.Id = Utils.GenerateGUID().ToString();
 
             // Each page is registered with the batch under its own GUID, so a page can later be
             // resolved to this document and its index.
@@ -571,7 +570,7 @@ namespace Galtarix.GALNEREL.Services
             {
                 Page newPage = new Page(XDocInfo.get_ImageFilename(pageIndex));
                 this.Pages.Add(newPage);
-                batch.AddPage(newPage.Guid.ToString(), new PageToken(this.ID, pageIndex));
+                batch.AddPage(newPage.Guid.ToString(), new PageToken(this.Id, pageIndex));
             }
 
             this.ReadOnly = XDocInfo.IsPageStructureReadOnly;

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Collections.Generic;
+using Galtarix.GALNEREL.DataLayer;
 
 namespace Galtarix.GALNEREL.Services
 {

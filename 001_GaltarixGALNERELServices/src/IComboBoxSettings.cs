@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using Galtarix.Cascade.Project.Runtime.Definitions.Components;
 using Galtarix.Cascade.Project.Runtime.Definitions.Components.Common;
 using Galtarix.Cascade.Project.Runtime.Definitions.Components.Panels;
+using FieldComboBoxItem = Galtarix.GALNEREL.DataLayer.FieldComboBoxItem;
 
 namespace Galtarix.GALNEREL.Services
 {

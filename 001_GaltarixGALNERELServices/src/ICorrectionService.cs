@@ -4,6 +4,7 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.IO;
+using Galtarix.GALNEREL.DataLayer;
 
 namespace Galtarix.GALNEREL.Services
 {

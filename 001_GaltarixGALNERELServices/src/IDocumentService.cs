@@ -4,6 +4,7 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.IO;
+using Galtarix.GALNEREL.DataLayer;
 
 namespace Galtarix.GALNEREL.Services
 {
@@ -40,7 +41,7 @@ namespace Galtarix.GALNEREL.Services
         /// </summary>
         [OperationContract]
         [WebInvoke(RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest, ResponseFormat = WebMessageFormat.Json)]
-        GridDataSet<DBRowResult> GetDBSearchResult(string batchID, string docID, string className, string dbButtonName, List<DataMapItem> queryItems, string queryRequest, Boolean isImmediateSearch);
+        GridDataSet<DbRowResult> GetDBSearchResult(string batchID, string docID, string className, string dbButtonName, List<DataMapItem> queryItems, string queryRequest, Boolean isImmediateSearch);
 
         /// <summary>
         /// index holds the chosen result rows from GetDBSearchResult to copy into the fields.

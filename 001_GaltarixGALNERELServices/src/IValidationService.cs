@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using Galtarix.GALNEREL.DataLayer;
 
 namespace Galtarix.GALNEREL.Services
 {

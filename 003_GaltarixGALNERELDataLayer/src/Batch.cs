@@ -8,6 +8,7 @@ using System.Globalization;
 
 using Galtarix.GALNEREL.Common;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 using Galtarix.Cascade.XDoc;
 using Galtarix.Cascade.Extensions;
 using Galtarix.Reporting.Integration;
@@ -825,7 +826,10 @@ namespace Galtarix.GALNEREL.DataLayer
             }
 
             var imageStream = Imaging.GetImageStream(imageBitmap, imageExpirationTime);
-            Marshal.FinalReleaseComObject(imageBitmap);
+            if (Marshal.IsComObject(imageBitmap))
+                Marshal.FinalReleaseComObject(imageBitmap);
+            else
+                imageBitmap.Dispose();
             return imageStream;
         }
 

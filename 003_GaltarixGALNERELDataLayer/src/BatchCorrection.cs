@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 using Galtarix.GALNEREL.DataLayer.Properties;
 
 namespace Galtarix.GALNEREL.DataLayer
@@ -135,7 +136,10 @@ namespace Galtarix.GALNEREL.DataLayer
 
             sourceFilename = cDocPage.SourceFileName;
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(cDocPage);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(cDocPage))
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(cDocPage);
+            else
+                displayImage.Dispose();
 
             return Imaging.GetImageStream(snippetImage, imageExpirationTime);
         }

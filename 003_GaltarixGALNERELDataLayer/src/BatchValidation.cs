@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 
 namespace Galtarix.GALNEREL.DataLayer
 {

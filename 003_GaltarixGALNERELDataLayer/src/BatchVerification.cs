@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 
 namespace Galtarix.GALNEREL.DataLayer
 {

@@ -1,7 +1,7 @@
 namespace Galtarix.GALNEREL.DataLayer
 {
     using System.Collections.Generic;
-    using global::WCFValidationServer.DataLayer;
+    using Galtarix.GALNEREL.Services;
     using Galtarix.Cascade.Project;
 
     /// <summary>

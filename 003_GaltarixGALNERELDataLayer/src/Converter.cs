@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 
 namespace Galtarix.GALNEREL.DataLayer
 {

@@ -4,8 +4,10 @@ using Galtarix.Cascade.Project;
 using Galtarix.Cascade.XDoc;
 using Galtarix.GALNEREL.Backend;
 using Galtarix.GALNEREL.Common;
+using Galtarix.GALNEREL.Services;
 using Galtarix.Mailroom.Common.DbLookup;
 using CscXDocument = Galtarix.Cascade.XDoc.CscXDocument;
+using CscXDocField = Galtarix.Cascade.XDoc.CscXDocField;
 
 namespace Galtarix.GALNEREL.DataLayer
 {
@@ -82,7 +84,7 @@ namespace Galtarix.GALNEREL.DataLayer
             button.DbSearchResultTable = null;
             string searchedInAllColumns = null;
             var searchedInAllColumnsRel = new Dictionary<string, string>();
-            if (button.DbLookupSearchMode == DbLookupSearchMode.SearchConcatenatedValues)
+            if (button.DbLookupSearchMode == DbLookupSearchMode.SearchAllColumns)
             {
                 // Decode (I.e. remove the quotes + space) from get url.
                 queryRequest = Utils.DecodeValue(queryRequest).Trim();

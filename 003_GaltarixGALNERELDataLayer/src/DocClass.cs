@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using Galtarix.Cascade.Extensions;
 using Galtarix.Cascade.Project;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 using Galtarix.Mailroom.BatchEditing.Validation;
 using Galtarix.GALNEREL.DataLayer.Properties;
 

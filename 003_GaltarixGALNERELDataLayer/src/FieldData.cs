@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using System.Text;
 using Galtarix.Cascade.XDoc;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 using System;
 using System.ComponentModel;
 using Galtarix.Cascade.Extensions;
@@ -159,7 +160,7 @@ namespace Galtarix.GALNEREL.DataLayer
             }
         }
 
-        public void LoadFieldData(LoginModule loginModule, Document doc)
+        public void LoadFieldData(LoginModule loginModule, Document doc = null)
         {
             Value = GetXFieldValue();
             EncodedValue = Utils.EncodeValue(GetXFieldValue());

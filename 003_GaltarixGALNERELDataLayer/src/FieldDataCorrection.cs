@@ -5,7 +5,9 @@ using System.Runtime.Serialization;
 using Galtarix.Cascade.Project;
 using Galtarix.Cascade.XDoc;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Services;
 using Galtarix.Cascade.Extensions;
+using CscXDocField = Galtarix.Cascade.XDoc.CscXDocField;
 
 namespace Galtarix.GALNEREL.DataLayer
 {

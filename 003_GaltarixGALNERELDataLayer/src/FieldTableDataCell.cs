@@ -1,4 +1,5 @@
 using Galtarix.Cascade.XDoc;
+using Galtarix.GALNEREL.Services;
 using System;
 using System.Runtime.Serialization;
 using System.Text;

@@ -1,4 +1,5 @@
 using Galtarix.Cascade.XDoc;
+using Galtarix.GALNEREL.Services;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

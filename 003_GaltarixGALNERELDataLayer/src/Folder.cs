@@ -9,6 +9,7 @@ namespace Galtarix.GALNEREL.DataLayer
     using Galtarix.Cascade.Project;
     using Galtarix.Cascade.XDoc;
     using Galtarix.GALNEREL.Backend;
+    using Galtarix.GALNEREL.Services;
     using Galtarix.Mailroom.Common;
 
     using Properties;
@@ -373,7 +374,7 @@ namespace Galtarix.GALNEREL.DataLayer
                             // is missing, which skips the document.
                             project.GetClassByName(currentDocument.DocClassName);
                             break;
-                        case LoginModule.CorrectionReport:
+                        case LoginModule.Correction:
                             if (currentDocument.CorrectionFieldCount == 0)
                             {
                                 // In a correction report, documents with no correction fields or

@@ -4,6 +4,7 @@ namespace Galtarix.GALNEREL.DataLayer
     using System.Runtime.Serialization;
 
     using Backend;
+    using Services;
     using Cascade.Extensions;
     using Cascade.Project;
 

@@ -78,5 +78,13 @@ namespace Galtarix.GALNEREL.DataLayer
             _header = header;
             _dataIndex = dataIndex;
         }
+
+        /// <summary>
+        /// Creates a column whose data index is also its database field name.
+        /// </summary>
+        public GridColumn(string id, string header, string dataIndex)
+            : this(id, dataIndex, header, dataIndex)
+        {
+        }
     }
 }

@@ -49,11 +49,11 @@ namespace Galtarix.GALNEREL.DataLayer
             Height = 0;
             switch (loginModule)
             {
-                case LoginModule.VerificationOperator: 
+                case LoginModule.Verification: 
                     FieldDefs = LoadVerificationFields(verificationForm.Fields, cscClass.Fields);
                     Labels = LoadVerificationLabels(verificationForm.Labels);
                     break;
-                case LoginModule.CorrectionOperator: 
+                case LoginModule.Correction: 
                     FieldDefs = LoadCorrectionFields(cscClass.Fields);
                     Labels = new List<Label>();
                     break;
@@ -342,7 +342,7 @@ namespace Galtarix.GALNEREL.DataLayer
 	/// layouts, correction and online learning flags.
 	/// </summary>
 	[DataContract]
-	public class Project
+	public partial class Project
 	{
 		[DataMember(Name = "docClasses")]
 		private List<DocClass> _docClasses = new List<DocClass>();
@@ -394,9 +394,9 @@ namespace Galtarix.GALNEREL.DataLayer
 			}
 			
 			MaxFolderLevel = CscProject.GetMaxFolderLevel();
-			// The web layout only applies to the Verification module, whatever the project flag
+			// The web layout only applies to the Validation module, whatever the project flag
 			// says.
-			LayoutEnabled = loginModule == LoginModule.Verification && CscProject.WebBasedValidationLayoutEnabled;
+			LayoutEnabled = loginModule == LoginModule.Validation && CscProject.WebBasedValidationLayoutEnabled;
 		}
 
 	    /// <summary>
@@ -436,8 +436,8 @@ namespace Galtarix.GALNEREL.DataLayer
 					FolderLayout layout =null;
 					switch(loginModule)
 					{
-						case(LoginModule.Verification):
-							// In Verification only levels up to moduleStep produce a layout, and
+						case(LoginModule.Validation):
+							// In Validation only levels up to moduleStep produce a layout, and
 							// each receives the layout built just before it.
 							if (moduleStep >= currentFolderLevel)
 							{
@@ -446,11 +446,11 @@ namespace Galtarix.GALNEREL.DataLayer
 							    {
 							        previousFolderLayout = _folderLayouts[_folderLayouts.Count - 1];
 							    }
-								layout = new FolderLayout(LoginModule.Verification, this, cscFolder, previousFolderLayout);
+								layout = new FolderLayout(LoginModule.Validation, this, cscFolder, previousFolderLayout);
 							}
 							break;
-						case(LoginModule.VerificationOperator):
-							layout = new FolderLayout(LoginModule.VerificationOperator, cscFolder.FolderVerificationPanel, cscFolder, project);
+						case(LoginModule.Verification):
+							layout = new FolderLayout(LoginModule.Verification, cscFolder.FolderVerificationPanel, cscFolder, project);
 							break;
 					}
 					// Skipped levels add nothing, so list position can differ from folder level
@@ -487,9 +487,9 @@ namespace Galtarix.GALNEREL.DataLayer
 			
 		    _docClasses.Sort();
 
-            // The class combo is always shown outside Verification; inside it, the project setting
+            // The class combo is always shown outside Validation; inside it, the project setting
             // decides.
-            _displayClassCombo = loginModule != LoginModule.Verification || project.DisplayClassComboInValidation;
+            _displayClassCombo = loginModule != LoginModule.Validation || project.DisplayClassComboInValidation;
 		}
 
         private void CscProject_DictionaryAutoUpdated(string dictionaryName)
@@ -517,11 +517,11 @@ namespace Galtarix.GALNEREL.DataLayer
 				DocClass docClass = new DocClass(loginModule, moduleStep, this, cscClass, parentDocClass);
 				switch (loginModule)
 				{
+					case(LoginModule.Validation):
 					case(LoginModule.Verification):
-					case(LoginModule.VerificationOperator):
 						_docClasses.Add(docClass);
 						break;
-					case(LoginModule.CorrectionOperator):
+					case(LoginModule.Correction):
 						// In correction, a class with no correctable fields on its first tab is
 						// left out, but its subclasses are still visited.
 						if (docClass.Layout.LayoutTabs[0].FieldDefs.Count > 0)

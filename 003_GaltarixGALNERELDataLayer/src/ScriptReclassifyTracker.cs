@@ -4,6 +4,8 @@ using Galtarix.Cascade.Extensions;
 using Galtarix.Cascade.XDoc;
 using Galtarix.Mailroom.ClientLogic.Validation;
 using Galtarix.Mailroom.Common;
+using Galtarix.GALNEREL.Services;
+using CscXDocument = Galtarix.Cascade.XDoc.CscXDocument;
 
 namespace Galtarix.GALNEREL.DataLayer
 {
@@ -82,7 +84,7 @@ namespace Galtarix.GALNEREL.DataLayer
         {
             if (DocReclassified)
             {
-                docClass = doc.ReloadClassAndFieldData(_currentBatch.Project, batch);
+                docClass = doc.ReloadClassAndFieldData(_currentBatch.Project);
                 doc.ChangeTracker.ResumeEvents();
             }
             _docClassName = string.Empty;

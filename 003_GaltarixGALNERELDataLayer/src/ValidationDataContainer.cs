@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Galtarix.Cascade.Project;
 using Galtarix.Cascade.XDoc;
+using Galtarix.GALNEREL.Services;
 
 namespace Galtarix.GALNEREL.DataLayer
 {
