@@ -23,7 +23,8 @@ namespace Galtarix.GALNEREL.Backend
             {
                 foreach (BatchFilterCriteria criteria in Criteria)
                 {
-                    criteria.WriteXml(writer);
+                    if (criteria.Validate())
+                        criteria.WriteXml(writer);
                 }
             }
             writer.WriteEndElement();

@@ -11,5 +11,7 @@ namespace Galtarix.GALNEREL.Services.Resources
         public static string ColumnHeading_ID => "ID";
         public static string Error_Message_CannotFindField => "Field {0} was not found.";
         public static string Error_Message_CannotFindAnnotation => "Annotation {0} was not found.";
+        public static string Error_Message_BatchNotOpen => "Batch {0} is not open.";
+        public static string Error_Message_NotInModule => "This operation is not available in the {0} module.";
     }
 }

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.Serialization.Json;
+using System.ServiceModel.Channels;
+using System.Xml.Linq;
+using Galtarix.Cascade.XDoc;
+using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Common;
+using Galtarix.GALNEREL.DataLayer;
+using Galtarix.GALNEREL.Services;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galtarix.GALNEREL.Tests
+{
+    /// <summary>
+    /// The batch service as the example host sets it up: the capture-server stand-in over a temp copy of stubs/data
+    /// and a Validation login in the session. Expected values are read from the copied store.
+    /// </summary>
+    [Collection("BatchService.Session")]
+    public class BatchServiceTests : IDisposable
+    {
+        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data");
+        private readonly string _store = Path.Combine(Path.GetTempPath(), "galnerel-" + Guid.NewGuid().ToString("N"));
+        private readonly BatchService _service = new BatchService();
+
+        public BatchServiceTests()
+        {
+            Copy(Data, _store);
+            BackendDataLayerLoader.CurrentIBackendDataLayer = new CaptureServer.CaptureServer(_store);
+            BatchService.Session.Clear();
+            BatchService.Session[StringConstants.USER_NAME_ATTRIBUTE] = "tester";
+            BatchService.Session[StringConstants.USER_LOGINTOKEN_ATTRIBUTE] =
+                new BackendLoginToken(LoginModule.Validation, 1, "tester", new Mailroom.Reporting.Session.Validation("tester"));
+        }
+
+        public void Dispose()
+        {
+            BatchService.Session.Clear();
+            Directory.Delete(_store, true);
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        private string BatchFolder(string id) => Path.Combine(_store, "batches", id);
+
+        /// <summary>Id and Batch.json of every stored batch.</summary>
+        private IEnumerable<(string Id, JObject Meta)> Stored() =>
+            Directory.GetDirectories(Path.Combine(_store, "batches")).OrderBy(d => d, StringComparer.Ordinal)
+                .Select(d => (Path.GetFileName(d), JObject.Parse(File.ReadAllText(Path.Combine(d, "Batch.json")))));
+
+        private List<string> Waiting(bool includeSuspended) =>
+            Stored().Where(b => (string)b.Meta["Module"] == "Validation"
+                && ((string)b.Meta["State"] == "Ready" || includeSuspended && (string)b.Meta["State"] == "Suspended")).Select(b => b.Id).ToList();
+
+        private List<string> Listed(bool useFilter, BatchFilter filter) =>
+            _service.GetBatchList(useFilter, filter).Records.Select(t => t.Id).ToList();
+
+        private static CscXFolder Root(string folder) => CscXFolder.Load(Path.Combine(folder, "Folder.json"));
+
+        /// <summary>A value as it travels: written as the server sends it, read as the client's type.</summary>
+        private static T Wire<T>(object value)
+        {
+            var stream = new MemoryStream();
+            new DataContractJsonSerializer(value.GetType()).WriteObject(stream, value);
+            stream.Position = 0;
+            return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+        }
+
+        [Fact]
+        public void GetBatchList_ListsTheModulesWaitingBatches_AndAKeptFilterShrinksIt()
+        {
+            string batchClass = (string)Stored().First(b => b.Id == Waiting(true)[0]).Meta["BatchClass"];
+            var filter = new BatchFilter { Criteria = new List<BatchFilterCriteria> { new BatchFilterCriteria("Batch class", "", "Equal to", batchClass) } };
+
+            Assert.Equal(Waiting(true), Listed(false, null));
+            List<string> filtered = Listed(true, filter);
+            Assert.Equal(Waiting(true).Where(id => (string)Stored().First(b => b.Id == id).Meta["BatchClass"] == batchClass), filtered);
+            Assert.True(filtered.Count < Waiting(true).Count);
+            Assert.Equal(filtered, Listed(true, null));
+            Assert.Equal(Waiting(true), Listed(false, null));
+        }
+
+        [Fact]
+        public void GetBatch_OpensTheStoredBatch_AndLeavesOutAProjectTheClientHas()
+        {
+            string id = Waiting(false)[0];
+
+            Batch batch = _service.GetBatch(id, null);
+
+            Assert.IsType<BatchValidation>(batch);
+            Assert.Equal((string)Stored().First(b => b.Id == id).Meta["Name"], batch.Name);
+            Assert.Equal(Root(BatchFolder(id)).GetTotalDocumentCount(), batch.NumDocs);
+            Assert.Equal(Root(BatchFolder(id)).Fields.Select(f => f.Text), batch.RootFolder.Fields.Select(f => f.Value.Split('\n')[0])); // combo values carry "\n<tag>"
+            Assert.NotNull(batch.Project);
+            Assert.Same(batch, BatchService.GetBatchFromSession(null));
+            Assert.Equal("tester", (string)JObject.Parse(File.ReadAllText(Path.Combine(BatchFolder(id), "Batch.json")))["LockedBy"]);
+
+            Batch again = _service.GetBatch(id, batch.ProjectFileName);
+            Assert.Null(again.Project);
+            Assert.Equal(batch.NumDocs, again.NumDocs);
+        }
+
+        [Fact]
+        public void GetNextBatch_OpensTheWaitingBatchOfHighestPriority()
+        {
+            string first = Stored().Where(b => Waiting(false).Contains(b.Id))
+                .OrderBy(b => (int)b.Meta["Priority"]).ThenBy(b => (DateTime)b.Meta["CreationDate"]).First().Id;
+
+            Assert.Equal(first, _service.GetNextBatch(false, null, false, null).Id);
+        }
+
+        [Fact]
+        public void SuspendBatch_StoresTheSentFieldEdits_AndTheBatchComesBackWithThem()
+        {
+            string id = Waiting(false)[0];
+            Batch batch = _service.GetBatch(id, null);
+            Document doc = batch.GlobalDocumentIndexTable.Values.Cast<Document>().First();
+            Document loaded = batch.GetDocumentFromBatch(BatchService.LoginToken, doc.Id, true, false, false, false).Doc;
+            string fieldName = loaded.Fields.First(f => f.FieldStyle == FieldDefStyle.Standard).Name;
+            DocumentModified changed = Wire<DocumentModified>(loaded);
+            FieldData field = changed.Fields.First(f => f.Name == fieldName);
+            field.Value = "Edited 42";
+            field.UserChanged = true;
+
+            BatchServiceClosingResult result = _service.SuspendBatch(id, null, new List<DocumentModified> { changed }, false);
+
+            Assert.Equal("Suspended", result.State);
+            Assert.Equal("Suspended", (string)JObject.Parse(File.ReadAllText(Path.Combine(BatchFolder(id), "Batch.json")))["State"]);
+            Assert.Null(BatchService.GetBatchFromSession(id));
+            Batch reopened = _service.GetBatch(id, null);
+            Document stored = reopened.GlobalDocumentIndexTable.Values.Cast<Document>().First();
+            Assert.Equal("Edited 42", reopened.GetDocumentFromBatch(BatchService.LoginToken, stored.Id, true, false, false, false).Doc.FindField(fieldName).Value);
+        }
+
+        [Fact]
+        public void CommitBatch_CompletesTheBatch_AndTakesItOutOfTheList()
+        {
+            string id = Waiting(false)[0];
+            _service.GetBatch(id, null);
+
+            Assert.Equal("Completed", _service.CommitBatch(id, null, null, false).State);
+
+            Assert.Equal("Completed", (string)JObject.Parse(File.ReadAllText(Path.Combine(BatchFolder(id), "Batch.json")))["State"]);
+            Assert.DoesNotContain(id, Listed(false, null));
+        }
+
+        [Fact]
+        public void RejectBatch_StoresTheStateAndReason_AndTakesItOutOfTheList()
+        {
+            string id = Waiting(false)[0];
+            _service.GetBatch(id, null);
+
+            Assert.Equal("Rejected", _service.RejectBatch(id, "Pages missing", null, null, false).State);
+
+            JObject meta = JObject.Parse(File.ReadAllText(Path.Combine(BatchFolder(id), "Batch.json")));
+            Assert.Equal("Rejected", (string)meta["State"]);
+            Assert.Equal("Pages missing", (string)meta["RejectReason"]);
+            Assert.DoesNotContain(id, Listed(false, null));
+        }
+
+        [Fact]
+        public void GetPublishedBatchClassCollection_ListsTheStoredBatchClasses()
+        {
+            Assert.Equal(Stored().Select(b => (string)b.Meta["BatchClass"]).Distinct().OrderBy(c => c),
+                _service.GetPublishedBatchClassCollection().OrderBy(c => c));
+        }
+
+        [Fact]
+        public void GetBatchFieldNamesCollection_ListsTheStoredBatchFields()
+        {
+            Assert.Equal(Stored().SelectMany(b => Root(BatchFolder(b.Id)).Fields.Select(f => f.Name)).Distinct().OrderBy(n => n),
+                _service.GetBatchFieldNamesCollection().OrderBy(n => n));
+        }
+
+        [Fact]
+        public void GetBatchFieldValuesCollection_ListsOneFieldsStoredValues()
+        {
+            string name = Root(BatchFolder(Stored().First().Id)).Fields[0].Name;
+
+            Assert.Equal(Stored().Select(b => Root(BatchFolder(b.Id)).Fields.FirstOrDefault(f => f.Name == name)?.Text)
+                    .Where(v => !string.IsNullOrEmpty(v)).Distinct().OrderBy(v => v),
+                _service.GetBatchFieldValuesCollection(name).OrderBy(v => v));
+        }
+
+        [Fact]
+        public void AnUnknownBatch_IsADataException_ThatTheErrorHandlerRepliesWith400()
+        {
+            var error = Assert.Throws<DataException>(() => _service.SuspendBatch("NOPE", null, null, false));
+            Message reply = null;
+
+            new ServiceErrorHandler().ProvideFault(error, MessageVersion.None, ref reply);
+
+            Assert.Equal(HttpStatusCode.BadRequest, ((HttpResponseMessageProperty)reply.Properties[HttpResponseMessageProperty.Name]).StatusCode);
+            XElement body = XElement.Load(reply.GetReaderAtBodyContents());
+            Assert.Equal(error.Code.ToString(), body.Element("code").Value);
+            Assert.Contains("NOPE", body.Element("message").Value);
+        }
+    }
+}
