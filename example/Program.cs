@@ -125,7 +125,7 @@ namespace Galtarix.GALNEREL.Example
             {
                 try
                 {
-                    var body = new XmlDocument();
+                    var body = new XmlDocument { PreserveWhitespace = true };
                     body.Load(message.GetReaderAtBodyContents());
                     for (int i = 0; i < _parts.Count; i++)
                     {
