@@ -16,7 +16,7 @@ namespace Galtarix.Mailroom.BatchEditing.Validation
 
         /// <summary>
         /// Gives the document the class: fields of the same name keep their values, the class's other fields
-        /// start empty, the rest are dropped. False for a class the project does not have.
+        /// start empty, the rest are dropped; then validates it for the class. False for a class the project does not have.
         /// </summary>
         public bool Execute(CscXDocInfo docInfo, string className)
         {
@@ -28,7 +28,7 @@ namespace Galtarix.Mailroom.BatchEditing.Validation
             var doc = docInfo.XDocument;
             doc.ExtractionClass = documentClass.Name;
             doc.AlignFields(documentClass);
-            documentClass.UpdateValidity(doc);
+            documentClass.Validate(doc);
             return true;
         }
     }
