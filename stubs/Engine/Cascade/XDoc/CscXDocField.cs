@@ -33,7 +33,20 @@ namespace Galtarix.Cascade.XDoc
         [JsonProperty("Width")] private int _width;
         [JsonProperty("Height")] private int _height;
 
-        public virtual string Text { get => _text; set => CscChange.Set(ref _text, value ?? string.Empty, Changed); }
+        /// <summary>A new text is no longer forced valid.</summary>
+        public virtual string Text
+        {
+            get => _text;
+            set
+            {
+                if (_text != (value ?? string.Empty))
+                {
+                    ForcedValid = false;
+                    ForcedValidDescription = string.Empty;
+                }
+                CscChange.Set(ref _text, value ?? string.Empty, Changed);
+            }
+        }
         public bool Valid { get => _valid; set => CscChange.Set(ref _valid, value, Changed); }
         public string ErrorDescription { get => _errorDescription; internal set => CscChange.Set(ref _errorDescription, value, Changed); }
         public bool ForcedValid { get => _forcedValid; internal set => CscChange.Set(ref _forcedValid, value, Changed); }
@@ -114,7 +127,19 @@ namespace Galtarix.Cascade.XDoc
         [JsonProperty] public CscXDocChars Chars { get; }
         [JsonProperty] public CscXDocTable Table { get; internal set; }
         [JsonProperty] public CscXDocAlternatives Alternatives { get; } = new CscXDocAlternatives();
-        public bool Verified { get => _verified; set => CscChange.Set(ref _verified, value, Changed); }
+        /// <summary>A field marked unverified again takes the verification of its document and folders with it.</summary>
+        public bool Verified
+        {
+            get => _verified;
+            set
+            {
+                CscChange.Set(ref _verified, value, Changed);
+                if (!value)
+                {
+                    Document?.Unverify();
+                }
+            }
+        }
         public CscExtractionFieldType FieldType => Table != null ? CscExtractionFieldType.cscEXTFieldTypeTable : CscExtractionFieldType.cscEXTFieldTypeText;
         Project.CscExtractionFieldType Project.CscXDocField.FieldType => (Project.CscExtractionFieldType)FieldType;
 
@@ -426,7 +451,19 @@ namespace Galtarix.Cascade.XDoc
         [JsonProperty] public string Name { get; internal set; }
         [JsonProperty] public string ValidatedText { get; internal set; } = string.Empty;
         [JsonProperty] public bool UserChanged { get; set; }
-        public bool Verified { get => _verified; set => CscChange.Set(ref _verified, value, Changed); }
+        /// <summary>A field marked unverified again takes the verification of its folder and the folders above with it.</summary>
+        public bool Verified
+        {
+            get => _verified;
+            set
+            {
+                CscChange.Set(ref _verified, value, Changed);
+                if (!value)
+                {
+                    Folder?.Unverify();
+                }
+            }
+        }
 
         internal void Link(CscXFolder folder, int index)
         {

@@ -59,6 +59,13 @@ namespace Galtarix.Cascade.XDoc
 
         internal void RaiseFieldChanged(CscXDocField field) => FieldChanged?.Invoke(field);
 
+        /// <summary>The document and the folders above it are no longer verified.</summary>
+        internal void Unverify()
+        {
+            Verified = false;
+            Info.Folder.Unverify();
+        }
+
         /// <summary>Gives the document the fields of a class: same-named fields keep their values, new ones start empty, the others go.</summary>
         internal void AlignFields(CscClass documentClass)
         {

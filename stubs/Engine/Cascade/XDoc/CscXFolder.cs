@@ -72,6 +72,15 @@ namespace Galtarix.Cascade.XDoc
 
         internal void RaiseFieldChanged(CscXFolderField field) => FieldChanged?.Invoke(field);
 
+        /// <summary>The folder and the folders above it are no longer verified.</summary>
+        internal void Unverify()
+        {
+            for (var folder = this; folder != null; folder = folder.Parent)
+            {
+                folder.Verified = false;
+            }
+        }
+
         private void Link(CscXFolder parent, string dir, ref int nextDocIndex)
         {
             Parent = parent;
