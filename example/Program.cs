@@ -131,7 +131,7 @@ namespace Galtarix.GALNEREL.Example
                     {
                         XmlElement element = body.DocumentElement[_parts[i].Name];
                         parameters[i] = element != null
-                            ? new DataContractJsonSerializer(_parts[i].Type, _parts[i].Name).ReadObject(new XmlNodeReader(element))
+                            ? new DataContractJsonSerializer(_parts[i].Type, _parts[i].Name).ReadObject(XmlDictionaryReader.CreateDictionaryReader(new XmlNodeReader(element)))
                             : _parts[i].Type.IsValueType ? Activator.CreateInstance(_parts[i].Type) : null;
                     }
                 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Galtarix.GALNEREL.Backend;
+using Galtarix.GALNEREL.Common;
 using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services.Properties;
 
@@ -44,9 +45,20 @@ namespace Galtarix.GALNEREL.Services
             return DbLookup.PopulateDbSearchResult(Token, Opened(batchID), docID, className, changedFields, dbButtonName, index);
         }
 
+        /// <summary>
+        /// The button must be on the class's form, or on the panel of the document's folder for a folder button.
+        /// </summary>
         public ValidationDataContainer HandleCustomButtonClick(string batchID, string docID, string className, List<FieldData> changedFields, string buttonName, bool isFolderButton)
         {
-            return Opened(batchID).HandleCustomButtonClick(Token, docID, className, changedFields, buttonName, isFolderButton);
+            Batch batch = Opened(batchID);
+            Button button = isFolderButton
+                ? batch.Project.GetFolderLayoutByLevel(batch.FindDocument(docID).ParentFolder.Level)?.FindButtonByName(buttonName)
+                : batch.Project.GetClassByName(className).Layout.FindButtonByname(buttonName);
+            if (button == null)
+            {
+                throw new DataException(439, string.Format(DataLayer.Properties.Resources.Error_Message_WrongButton, buttonName));
+            }
+            return batch.HandleCustomButtonClick(Token, docID, className, changedFields, buttonName, isFolderButton);
         }
 
         public Annotation CreateAnnotation(string batchID, string docID, Annotation annotation)

@@ -13,7 +13,7 @@ namespace Galtarix.GALNEREL.DataLayer.Properties
         public static string Error_Message_DocClassNotFound => "Document class {0} was not found.";
         public static string Error_Message_TableModelNotFound => "Table model {0} was not found.";
         public static string Error_Message_FolderLayoutNotFound => "No folder layout was found for folder level {0}.";
-        public static string Error_Message_WrongButton => "Button {0} is not a database lookup button of this document class.";
+        public static string Error_Message_WrongButton => "Button {0} is not on this form.";
         public static string Error_Message_WrongDocClass => "The document is not classified with the requested document class.";
         public static string Error_Message_DBAlternatives => "The alternatives of the locator could not be read.";
         public static string Error_Message_DBFuzzyEmptyDB => "The database of the lookup was not found.";

@@ -155,14 +155,17 @@ namespace Galtarix.Mailroom.Common.DbLookup
             return found.Count == 0 ? null : new ScoredRows(settings.DbColumnInfo, found.OrderByDescending(r => r.Confidence).ToList());
         }
 
-        /// <summary>1 - Levenshtein distance / length of the longer text: 1 for equal texts, 0 with no character in common.</summary>
-        public static double Similarity(string a, string b)
+        /// <summary>
+        /// 1 - Levenshtein distance / length of the longer text: 1 for equal texts, 0 with no character in common.
+        /// Within b: 1 - distance from a to the closest part of b / length of a, so b holding a as it is gives 1.
+        /// </summary>
+        public static double Similarity(string a, string b, bool withinB = false)
         {
             if (a.Length == 0 || b.Length == 0)
             {
                 return a.Length == b.Length ? 1.0 : 0.0;
             }
-            var previous = Enumerable.Range(0, b.Length + 1).ToArray();
+            var previous = withinB ? new int[b.Length + 1] : Enumerable.Range(0, b.Length + 1).ToArray();
             var current = new int[b.Length + 1];
             for (int i = 1; i <= a.Length; i++)
             {
@@ -175,15 +178,15 @@ namespace Galtarix.Mailroom.Common.DbLookup
                 previous = current;
                 current = swap;
             }
-            return 1.0 - (double)previous[b.Length] / Math.Max(a.Length, b.Length);
+            return withinB ? 1.0 - (double)previous.Min() / a.Length : 1.0 - (double)previous[b.Length] / Math.Max(a.Length, b.Length);
         }
     }
 
     public class DbLookupFuzzy
     {
         /// <summary>
-        /// Compares the search value with each cell as a whole text; the row's confidence is its best cell's
-        /// similarity, and that cell is the search hit.
+        /// Looks for the search value within each cell (Similarity within the cell's text); the row's confidence
+        /// is its best cell's similarity, and that cell is the search hit.
         /// </summary>
         public IQueryResults ExecuteSingleQuery(CscDatabase database, SettingsFuzzy settings)
         {
@@ -194,7 +197,7 @@ namespace Galtarix.Mailroom.Common.DbLookup
             }
             return ScoredRows.Score(database, settings, (values, hits) =>
             {
-                var scores = values.Select(v => ScoredRows.Similarity(query, v.Trim().ToLower(settings.Culture))).ToArray();
+                var scores = values.Select(v => ScoredRows.Similarity(query, v.Trim().ToLower(settings.Culture), true)).ToArray();
                 double best = scores.Max();
                 for (int i = 0; i < scores.Length; i++)
                 {
