@@ -323,6 +323,7 @@ namespace Galtarix.GALNEREL.Tests
         [InlineData("click")]
         [InlineData("folderClick")]
         [InlineData("document")]
+        [InlineData("layout")]
         [InlineData("annotation")]
         public void AWrongButtonDocumentOrAnnotation_IsAnError(string wrong)
         {
@@ -334,6 +335,7 @@ namespace Galtarix.GALNEREL.Tests
                 : wrong == "click" ? () => _service.HandleCustomButtonClick("B0001", id, "Invoice", new List<FieldData>(), "btnNextReference", false)
                 : wrong == "folderClick" ? () => _service.HandleCustomButtonClick("B0001", id, "Invoice", new List<FieldData>(), "btnCheckTotal", true)
                 : wrong == "document" ? () => _service.GetDocumentFromBatch("B0001", "nope", true, false, false, false)
+                : wrong == "layout" ? () => _service.UpdatePageIndex("B0001", "nope", 1)
                 : (Action)(() => _service.DeleteAnnotation("B0001", id, "nope"));
 
             Assert.ThrowsAny<Exception>(call);

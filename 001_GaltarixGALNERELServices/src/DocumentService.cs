@@ -16,6 +16,16 @@ namespace Galtarix.GALNEREL.Services
 
         private static Batch Opened(string batchId) => BatchService.OpenedBatch<Batch>(batchId);
 
+        /// <summary>
+        /// The batch, once the document is known to be in it (the layout trackers pass over an unknown one).
+        /// </summary>
+        private static Batch Opened(string batchId, string docId)
+        {
+            Batch batch = Opened(batchId);
+            batch.FindDocument(docId);
+            return batch;
+        }
+
         public DocumentDataContainer GetDocumentFromBatch(string batchID, string docID, bool reloadDoc, bool backgroundLoading, bool runDocLoadedEvent, bool runFolderLoadedEvent)
         {
             return Opened(batchID).GetDocumentFromBatch(Token, docID, reloadDoc, backgroundLoading, runDocLoadedEvent, runFolderLoadedEvent);
@@ -92,12 +102,12 @@ namespace Galtarix.GALNEREL.Services
 
         public void UpdateGroupState(string batchID, string docID, string groupName, bool groupIsFolder, bool isExpanded)
         {
-            Opened(batchID).UpdateGroupState(docID, groupName, groupIsFolder, isExpanded);
+            Opened(batchID, docID).UpdateGroupState(docID, groupName, groupIsFolder, isExpanded);
         }
 
         public void UpdateActiveTabIndex(string batchID, string docID, int activeTabIndex)
         {
-            Opened(batchID).UpdateActiveTabIndex(docID, activeTabIndex);
+            Opened(batchID, docID).UpdateActiveTabIndex(docID, activeTabIndex);
         }
 
         public void UpdateZoomSettings(string batchID, double zoomValue, int zoomMode)
@@ -107,12 +117,12 @@ namespace Galtarix.GALNEREL.Services
 
         public void UpdatePageIndex(string batchID, string docID, int pageIndex)
         {
-            Opened(batchID).UpdatePageIndex(docID, pageIndex);
+            Opened(batchID, docID).UpdatePageIndex(docID, pageIndex);
         }
 
         public void UpdateSelectedRowIndexes(string batchID, string docID, string tableFieldName, int[] rowIndexes)
         {
-            Opened(batchID).UpdateSelectedRowIndexes(docID, tableFieldName, rowIndexes);
+            Opened(batchID, docID).UpdateSelectedRowIndexes(docID, tableFieldName, rowIndexes);
         }
 
         /// <summary>
