@@ -59,7 +59,8 @@ namespace Galtarix.GALNEREL.Example
                 Open(typeof(BatchService), typeof(IBatchService), port),
                 Open(typeof(DocumentService), typeof(IDocumentService), port),
                 Open(typeof(ValidationService), typeof(IValidationService), port),
-                Open(typeof(CorrectionService), typeof(ICorrectionService), port)
+                Open(typeof(CorrectionService), typeof(ICorrectionService), port),
+                Open(typeof(BatchEditService), typeof(IBatchEditService), port)
             };
             Console.WriteLine("{0} logged in to {1} step {2}, batch store {3}. Ctrl-C stops.", userName, module, settings["ModuleStep"], settings["BatchStore"]);
 

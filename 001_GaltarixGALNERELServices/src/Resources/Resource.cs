@@ -12,6 +12,7 @@ namespace Galtarix.GALNEREL.Services.Resources
         public static string Error_Message_CannotFindField => "Field {0} was not found.";
         public static string Error_Message_CannotFindAnnotation => "Annotation {0} was not found.";
         public static string Error_Message_BatchNotOpen => "Batch {0} is not open.";
+        public static string Error_Message_PageStructureReadOnly => "The pages of document {0} cannot be changed.";
         public static string Error_Message_NotInModule => "This operation is not available in the {0} module.";
     }
 }

@@ -51,9 +51,9 @@ namespace Galtarix.Cascade.XDoc
             {
                 var words = new CscXDocWords();
                 words.AddRange(doc.Words.Where(w => w.PageIndex == page));
-                doc.Pages.Add(new CscXDocPage(words));
+                doc.Pages.Add(new CscXDocPage(words, info.get_ImageFilename(page), info.get_Rotation(page)));
             }
-            doc.CDoc = new CscCDoc(Enumerable.Range(0, info.PageCount).Select(info.get_ImageFilename));
+            doc.CDoc = new CscCDoc(doc.Pages);
             return doc;
         }
 
@@ -104,21 +104,27 @@ namespace Galtarix.Cascade.XDoc
 
     public partial class CscXDocPage
     {
-        internal CscXDocPage(CscXDocWords words)
+        internal CscXDocPage(CscXDocWords words, string image, int rotation)
         {
             Words = words;
+            Image = image;
+            Rotation = rotation;
         }
 
         /// <summary>The document's words on this page.</summary>
         public CscXDocWords Words { get; }
+        /// <summary>Full path of the page image file.</summary>
+        public string Image { get; }
+        /// <summary>Quarter turns clockwise applied to the image file when it is loaded.</summary>
+        public int Rotation { get; internal set; }
     }
 
     /// <summary>The images behind a document, one a page.</summary>
     public partial class CscCDoc
     {
-        internal CscCDoc(IEnumerable<string> imageFiles)
+        internal CscCDoc(IEnumerable<CscXDocPage> pages)
         {
-            Pages = imageFiles.Select(f => new CscCDocPage(f)).ToList();
+            Pages = pages.Select(p => new CscCDocPage(p.Image, p.Rotation)).ToList();
         }
 
         public List<CscCDocPage> Pages { get; }
@@ -126,18 +132,32 @@ namespace Galtarix.Cascade.XDoc
         public void UnloadImages() => Pages.ForEach(p => p.UnloadImage());
     }
 
-    /// <summary>A page image file (PNG, TIFF or JPEG), loaded on first use.</summary>
+    /// <summary>A page image file (PNG, TIFF or JPEG), loaded on first use and turned by the page's rotation.</summary>
     public partial class CscCDocPage
     {
+        private static readonly RotateFlipType[] Turns = { RotateFlipType.RotateNoneFlipNone, RotateFlipType.Rotate90FlipNone, RotateFlipType.Rotate180FlipNone, RotateFlipType.Rotate270FlipNone };
+        private readonly int _rotation;
         private Image _image;
 
-        internal CscCDocPage(string sourceFileName)
+        internal CscCDocPage(string sourceFileName, int rotation)
         {
             SourceFileName = sourceFileName;
+            _rotation = rotation;
         }
 
         public string SourceFileName { get; }
-        public Image Image => _image ?? (_image = Image.FromFile(SourceFileName));
+        public Image Image
+        {
+            get
+            {
+                if (_image == null)
+                {
+                    _image = Image.FromFile(SourceFileName);
+                    _image.RotateFlip(Turns[_rotation]);
+                }
+                return _image;
+            }
+        }
         public int Width => Image.Width;
         public int Height => Image.Height;
         /// <summary>Dots per inch, from the image file.</summary>

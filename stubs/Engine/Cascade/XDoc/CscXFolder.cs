@@ -111,6 +111,7 @@ namespace Galtarix.Cascade.XDoc
     {
         [JsonProperty("File")] private string _file;
         [JsonProperty("Images")] private List<string> _imageFiles = new List<string>();
+        [JsonProperty("Rotations")] private List<int> _rotations;
         [JsonProperty("ValidForInstance")] private List<bool> _validForInstance = new List<bool>();
         [JsonProperty("ActiveSessionStatistics")] private CscUsrStatisticClass _activeSessionStatistics = new CscUsrStatisticClass();
         private List<string> _images = new List<string>();
@@ -137,6 +138,9 @@ namespace Galtarix.Cascade.XDoc
         /// <summary>Full path of a page image.</summary>
         public string get_ImageFilename(int pageIndex) => _images[pageIndex];
 
+        /// <summary>Quarter turns clockwise of a page image (none when not stored).</summary>
+        internal int get_Rotation(int pageIndex) => _rotations != null && pageIndex < _rotations.Count ? _rotations[pageIndex] : 0;
+
         public bool get_ValidForInstance(int instance) => instance >= 0 && instance < _validForInstance.Count && _validForInstance[instance];
 
         internal void SetValidForInstance(int instance, bool valid)
@@ -152,6 +156,10 @@ namespace Galtarix.Cascade.XDoc
         {
             Folder = folder;
             GlobalIndex = globalIndex;
+            if (dir == null)
+            {
+                return;
+            }
             FileName = CscJson.Resolve(dir, _file);
             _images = _imageFiles.Select(i => CscJson.Resolve(dir, i)).ToList();
         }
