@@ -131,8 +131,9 @@ namespace Galtarix.GALNEREL.Example
                     for (int i = 0; i < _parts.Count; i++)
                     {
                         XmlElement element = body.DocumentElement[_parts[i].Name];
+                        // Through a dictionary reader: Mono reads an array (int[]) from a plain XmlNodeReader with an XmlException.
                         parameters[i] = element != null
-                            ? new DataContractJsonSerializer(_parts[i].Type, _parts[i].Name).ReadObject(new XmlNodeReader(element))
+                            ? new DataContractJsonSerializer(_parts[i].Type, _parts[i].Name).ReadObject(XmlDictionaryReader.CreateDictionaryReader(new XmlNodeReader(element)))
                             : _parts[i].Type.IsValueType ? Activator.CreateInstance(_parts[i].Type) : null;
                     }
                 }

@@ -227,7 +227,8 @@ namespace Galtarix.GALNEREL.Services
 
         /// <summary>
         /// Gives the document a page for each of its images (the page that showed the image before, else a new one)
-        /// and registers them; a loaded document reads again the pages whose image changed. True when they changed.
+        /// and registers them; a loaded document reads again the pages whose image changed and its moved fields. True
+        /// when the pages changed.
         /// </summary>
         private static bool Repage(Batch batch, Document doc, Dictionary<string, Page> pages)
         {
@@ -253,6 +254,11 @@ namespace Galtarix.GALNEREL.Services
                     page.ClearData();
                     changed = true;
                 }
+            }
+            if (changed && doc.XDoc != null)
+            {
+                // Fields whose position the engine moved were marked dirty by the change tracker.
+                doc.UpdateFields();
             }
             return changed;
         }
