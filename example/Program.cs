@@ -59,7 +59,8 @@ namespace Galtarix.GALNEREL.Example
                 Open(typeof(BatchService), typeof(IBatchService), port),
                 Open(typeof(DocumentService), typeof(IDocumentService), port),
                 Open(typeof(ValidationService), typeof(IValidationService), port),
-                Open(typeof(CorrectionService), typeof(ICorrectionService), port)
+                Open(typeof(CorrectionService), typeof(ICorrectionService), port),
+                Open(typeof(BatchEditService), typeof(IBatchEditService), port)
             };
             Console.WriteLine("{0} logged in to {1} step {2}, batch store {3}. Ctrl-C stops.", userName, module, settings["ModuleStep"], settings["BatchStore"]);
 
@@ -130,6 +131,7 @@ namespace Galtarix.GALNEREL.Example
                     for (int i = 0; i < _parts.Count; i++)
                     {
                         XmlElement element = body.DocumentElement[_parts[i].Name];
+                        // Through a dictionary reader: Mono reads an array (int[]) from a plain XmlNodeReader with an XmlException.
                         parameters[i] = element != null
                             ? new DataContractJsonSerializer(_parts[i].Type, _parts[i].Name).ReadObject(XmlDictionaryReader.CreateDictionaryReader(new XmlNodeReader(element)))
                             : _parts[i].Type.IsValueType ? Activator.CreateInstance(_parts[i].Type) : null;
