@@ -21,42 +21,13 @@ namespace Galtarix.GALNEREL.Tests
     /// and a Validation login in the session. Expected values are read from the copied store.
     /// </summary>
     [Collection("BatchService.Session")]
-    public class BatchServiceTests : IDisposable
+    public class BatchServiceTests : ServiceFixture
     {
-        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data");
-        private readonly string _store = Path.Combine(Path.GetTempPath(), "galnerel-" + Guid.NewGuid().ToString("N"));
         private readonly BatchService _service = new BatchService();
-
-        public BatchServiceTests()
-        {
-            Copy(Data, _store);
-            BackendDataLayerLoader.CurrentIBackendDataLayer = new CaptureServer.CaptureServer(_store);
-            BatchService.Session.Clear();
-            BatchService.Session[StringConstants.USER_NAME_ATTRIBUTE] = "tester";
-            BatchService.Session[StringConstants.USER_LOGINTOKEN_ATTRIBUTE] =
-                new BackendLoginToken(LoginModule.Validation, 1, "tester", new Mailroom.Reporting.Session.Validation("tester"));
-        }
-
-        public void Dispose()
-        {
-            BatchService.Session.Clear();
-            Directory.Delete(_store, true);
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
-        private string BatchFolder(string id) => Path.Combine(_store, "batches", id);
 
         /// <summary>Id and Batch.json of every stored batch.</summary>
         private IEnumerable<(string Id, JObject Meta)> Stored() =>
-            Directory.GetDirectories(Path.Combine(_store, "batches")).OrderBy(d => d, StringComparer.Ordinal)
+            Directory.GetDirectories(Path.Combine(Store, "batches")).OrderBy(d => d, StringComparer.Ordinal)
                 .Select(d => (Path.GetFileName(d), JObject.Parse(File.ReadAllText(Path.Combine(d, "Batch.json")))));
 
         private List<string> Waiting(bool includeSuspended) =>
