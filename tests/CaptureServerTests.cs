@@ -17,7 +17,6 @@ namespace Galtarix.GALNEREL.Tests
     /// </summary>
     public class CaptureServerTests : IDisposable
     {
-        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data");
         private static readonly object[][] Stored =
         {
             // Id, Name, BatchClass, Module, State, Priority, CreationDate, StationId, ScanUser, ScanStationId, HasError, Reserved01, root field
@@ -34,11 +33,11 @@ namespace Galtarix.GALNEREL.Tests
 
         public CaptureServerTests()
         {
-            Copy(Path.Combine(Data, "project"), Path.Combine(_store, "project"));
+            ServiceFixture.Copy(Path.Combine(ServiceFixture.Data, "project"), Path.Combine(_store, "project"));
             foreach (object[] b in Stored)
             {
                 string dir = Path.Combine(_store, "batches", (string)b[0]);
-                Copy(Path.Combine(Data, "batches", "B0001"), dir);
+                ServiceFixture.Copy(Path.Combine(ServiceFixture.Data, "batches", "B0001"), dir);
                 File.WriteAllText(Path.Combine(dir, "Batch.json"), JsonConvert.SerializeObject(new
                 {
                     Name = b[1], BatchClass = b[2], Project = "../../project/Project.json", Module = b[3], State = b[4], Priority = b[5],
@@ -53,15 +52,6 @@ namespace Galtarix.GALNEREL.Tests
         }
 
         public void Dispose() => Directory.Delete(_store, true);
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
 
         private BatchFilter Filter(string name, string op, string value) =>
             new BatchFilter { Criteria = new List<BatchFilterCriteria> { new BatchFilterCriteria(name, _field, op, value) } };

@@ -15,7 +15,7 @@ namespace Galtarix.GALNEREL.Tests
     /// </summary>
     public class ServiceFixture : IDisposable
     {
-        private static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data");
+        internal static readonly string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data");
 
         public ServiceFixture(LoginModule module = LoginModule.Validation)
         {
@@ -57,7 +57,7 @@ namespace Galtarix.GALNEREL.Tests
             Directory.Delete(Store, true);
         }
 
-        private static void Copy(string from, string to)
+        internal static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
