@@ -39,15 +39,6 @@ namespace Galtarix.GALNEREL.Tests
 
         private static CscXFolder Root(string folder) => CscXFolder.Load(Path.Combine(folder, "Folder.json"));
 
-        /// <summary>A value as it travels: written as the server sends it, read as the client's type.</summary>
-        private static T Wire<T>(object value)
-        {
-            var stream = new MemoryStream();
-            new DataContractJsonSerializer(value.GetType()).WriteObject(stream, value);
-            stream.Position = 0;
-            return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
-        }
-
         [Fact]
         public void GetBatchList_ListsTheModulesWaitingBatches_AndAKeptFilterShrinksIt()
         {

@@ -46,15 +46,6 @@ namespace Galtarix.GALNEREL.Tests
 
         private JObject Project => Json(Path.Combine(_fixture.Store, "project", "Project.json"));
 
-        /// <summary>A value as it travels: written as the server sends it, read back as the client sends it.</summary>
-        private static T Wire<T>(T value)
-        {
-            var stream = new MemoryStream();
-            new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
-            stream.Position = 0;
-            return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
-        }
-
         /// <summary>The grid columns (name, type, sortType) as the client receives them.</summary>
         private static List<JToken> Columns(GridDataSet<DbRowResult> result)
         {
@@ -299,7 +290,7 @@ namespace Galtarix.GALNEREL.Tests
         {
             Open("B0001");
             Document doc = Loaded(0);
-            FieldData total = Wire(doc.FindField("Total"));
+            FieldData total = ServiceFixture.Wire<FieldData>(doc.FindField("Total"));
             total.Value = "200.00";
             total.UserChanged = true;
             string seen = null;

@@ -28,10 +28,7 @@ namespace Galtarix.GALNEREL.Tests
         /// <summary>A field as the client sends it back: a copy off the wire, with the operator's value.</summary>
         private static FieldData Sent(FieldData field, string value, bool valid = true)
         {
-            var stream = new MemoryStream();
-            new DataContractJsonSerializer(typeof(FieldData)).WriteObject(stream, field);
-            stream.Position = 0;
-            var sent = (FieldData)new DataContractJsonSerializer(typeof(FieldData)).ReadObject(stream);
+            FieldData sent = ServiceFixture.Wire<FieldData>(field);
             sent.Value = value;
             sent.Valid = valid;
             sent.UserChanged = true;
