@@ -122,7 +122,7 @@ namespace Galtarix.GALNEREL.Tests
             Assert.Equal("((Doc0001_1 Doc0001_2 Doc0002_1) (Doc0003_1 Doc0004_1))", Layout(_service.SplitDocument(Id, doc.Id, "Invoice", new List<FieldData> { changed }, 1)));
 
             Assert.Equal("INV-0099", doc.FindField("InvoiceNumber").Value);
-            Assert.Equal("2: " + doc.DocClassName, Doc(1).DisplayName); // no name of its own: position and class
+            Assert.Equal("Invoice  from ", Doc(1).DisplayName); // the class's template over the new document's empty fields
             Document part = _batch.FindAndLoadDocument(Doc(1).Id);
             Assert.Equal(doc.DocClassName, part.DocClassName);
             Assert.Equal(doc.Fields.Select(f => f.Name), part.Fields.Select(f => f.Name));

@@ -11,6 +11,7 @@ using Galtarix.GALNEREL.Backend;
 using Galtarix.GALNEREL.Common;
 using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services;
+using Galtarix.GALNEREL.Services.Properties;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -71,6 +72,32 @@ namespace Galtarix.GALNEREL.Tests
             Batch again = _service.GetBatch(id, batch.ProjectFileName);
             Assert.Null(again.Project);
             Assert.Equal(batch.NumDocs, again.NumDocs);
+        }
+
+        [Fact]
+        public void GetBatch_InVerification_CarriesTheOperatorsPermissionsAndRejectNotesFromTheSettings()
+        {
+            using (new ServiceFixture(LoginModule.Verification))
+            {
+                var batch = (BatchVerification)new BatchService().GetBatch("B0002", null);
+
+                Assert.Equal(new[] { Settings.Default.AllowAnnotations, Settings.Default.AllowAddCommand, Settings.Default.AllowDeleteCommand, Settings.Default.AllowCopyCommand },
+                    new[] { batch.AllowAnnotations, batch.AllowAddCommand, batch.AllowDeleteCommand, batch.AllowCopyCommand });
+                Assert.NotEmpty(batch.RejectionNotes);
+                Assert.Equal(Settings.Default.RejectionNotes.Cast<string>(), batch.RejectionNotes);
+                Assert.False(batch.AllowBatchEditing);
+            }
+        }
+
+        [Fact]
+        public void GetBatch_NamesDocumentsAndFoldersFromTheProjectsTemplates_AndOthersKeepTheirNames()
+        {
+            Batch batch = _service.GetBatch("B0001", null);
+
+            Folder envelope = batch.RootFolder.Folders[0];
+            Assert.Equal("Customer 100234 (Jane Miller)", envelope.Name);
+            Assert.Equal("Invoice INV-0042 from ACME SUPPLYS", envelope.Documents[0].DisplayName);
+            Assert.Equal("Price list", batch.RootFolder.Folders[1].Documents[0].DisplayName);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Galtarix.Cascade.Project;
 using Galtarix.GALNEREL.Backend;
 using Galtarix.GALNEREL.Common;
@@ -139,9 +140,29 @@ namespace Galtarix.GALNEREL.Services
                 default:
                     throw new DataException(431, string.Format(Resource.Error_Message_NotInModule, token.LoginModule));
             }
+            var verification = batch as BatchVerification;
+            if (verification != null)
+            {
+                verification.AllowAnnotations = Settings.Default.AllowAnnotations;
+                verification.AllowAddCommand = Settings.Default.AllowAddCommand;
+                verification.AllowDeleteCommand = Settings.Default.AllowDeleteCommand;
+                verification.AllowCopyCommand = Settings.Default.AllowCopyCommand;
+                verification.RejectionNotes.AddRange(Settings.Default.RejectionNotes.Cast<string>());
+            }
             batch.ProjectDataContainer.InitializeDocClassList(project.DocClasses);
+            batch.DisplayTextTemplatesPerClass = new SortedList<string, string>(project.CscProject.DisplayTextTemplatesPerClass);
+            batch.DisplayTextTemplatesPerFolder = new SortedList<string, string>(project.CscProject.DisplayTextTemplatesPerFolder);
             Session[batch.Id] = batch;
             Session[CurrentBatch] = batch;
+            // Names from the templates: documents read the current batch's from the session.
+            foreach (Folder folder in batch.GlobalFolderIndexTable.Values)
+            {
+                folder.SetDisplayName(batch);
+            }
+            foreach (Document doc in batch.GlobalDocumentIndexTable.Values)
+            {
+                doc.setDisplayName();
+            }
             if (cachedProjectFileName != batch.ProjectFileName)
             {
                 return batch;

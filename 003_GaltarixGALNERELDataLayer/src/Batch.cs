@@ -47,7 +47,7 @@ namespace Galtarix.GALNEREL.DataLayer
 
         public BatchChangesInfo ChangesInfo { get; }
 
-        // key: class id; value: template string
+        // key: class name; value: template string
         public SortedList<string, string> DisplayTextTemplatesPerClass { get; protected internal set; }
 
         // key: folder level; value: template string

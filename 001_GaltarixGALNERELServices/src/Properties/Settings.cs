@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Configuration;
 
 namespace Galtarix.GALNEREL.Services.Properties
@@ -37,5 +38,40 @@ namespace Galtarix.GALNEREL.Services.Properties
         [ApplicationScopedSetting]
         [DefaultSettingValue("0")]
         public int LimitLoadedPageCount => (int)this[nameof(LimitLoadedPageCount)];
+
+        /// <summary>
+        /// Whether operators may add, change and delete annotations.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("True")]
+        public bool AllowAnnotations => (bool)this[nameof(AllowAnnotations)];
+
+        /// <summary>
+        /// Whether the client offers its add command.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("True")]
+        public bool AllowAddCommand => (bool)this[nameof(AllowAddCommand)];
+
+        /// <summary>
+        /// Whether the client offers its delete command.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("True")]
+        public bool AllowDeleteCommand => (bool)this[nameof(AllowDeleteCommand)];
+
+        /// <summary>
+        /// Whether the client offers its copy command.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("False")]
+        public bool AllowCopyCommand => (bool)this[nameof(AllowCopyCommand)];
+
+        /// <summary>
+        /// The notes an operator picks from when rejecting a document.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><string>Image unreadable</string><string>Wrong document type</string></ArrayOfString>")]
+        public StringCollection RejectionNotes => (StringCollection)this[nameof(RejectionNotes)];
     }
 }

@@ -37,6 +37,10 @@ namespace Galtarix.Cascade.Project
         public CscTableModels TableModels { get; set; } = new CscTableModels();
         public CscGlobalColumns GlobalColumns { get; set; } = new CscGlobalColumns();
         public CscDatabases Databases { get; set; } = new CscDatabases();
+        /// <summary>Display-name templates of documents by class name ("": every class without its own).</summary>
+        public Dictionary<string, string> DisplayTextTemplatesPerClass { get; set; } = new Dictionary<string, string>();
+        /// <summary>Display-name templates of folders by level.</summary>
+        public Dictionary<string, string> DisplayTextTemplatesPerFolder { get; set; } = new Dictionary<string, string>();
         [JsonIgnore] public CscValidationMethods ValidationMethods { get; } = new CscValidationMethods();
         [JsonProperty("StandardValidations")] internal List<CscStandardValidation> StandardValidations { get; set; } = new List<CscStandardValidation>();
         [JsonProperty("RegExpValidations")] internal List<CscRegExpValidation> RegExpValidations { get; set; } = new List<CscRegExpValidation>();

@@ -17,7 +17,7 @@ namespace Galtarix.Mailroom.Common
     {
         static readonly Regex Placeholder = new Regex(@"\{(\w+)(?::([^}]*))?\}");
 
-        /// <param name="loadDocument">Load the document to read field values; else fields are read only from an already loaded document.</param>
+        /// <param name="loadDocument">Keep the document loaded after reading its field values; else a document not loaded yet is read from its file and let go.</param>
         public static string GetDisplayTextForDocument(string template, CscXDocInfo docInfo, bool loadDocument)
         {
             return Placeholder.Replace(template, m =>
@@ -28,11 +28,8 @@ namespace Galtarix.Mailroom.Common
                     case "Index": return (docInfo.IndexInFolder + 1).ToString(CultureInfo.InvariantCulture);
                     case "Name": return docInfo.Displayname;
                     case "Field":
-                        if (!loadDocument && !docInfo.IsDocumentLoaded)
-                        {
-                            return string.Empty;
-                        }
-                        var field = docInfo.XDocument.Fields.FirstOrDefault(f => string.Equals(f.Name, m.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
+                        var document = loadDocument || docInfo.IsDocumentLoaded ? docInfo.XDocument : CscXDocument.Load(docInfo);
+                        var field = document.Fields.FirstOrDefault(f => string.Equals(f.Name, m.Groups[2].Value, StringComparison.OrdinalIgnoreCase));
                         return field == null ? string.Empty : field.Text;
                     default: return m.Value;
                 }
