@@ -95,7 +95,7 @@ namespace Galtarix.GALNEREL.Example
 
     /// <summary>
     /// WebHttpBehavior with a request formatter of its own for JSON bodies of more than one part,
-    /// which Mono's cannot read.
+    /// which Mono's cannot read, and that hands every request's reading error to the error handler.
     /// </summary>
     internal class JsonWebHttpBehavior : WebHttpBehavior
     {
@@ -104,12 +104,12 @@ namespace Galtarix.GALNEREL.Example
             IDispatchMessageFormatter formatter = base.GetRequestDispatchFormatter(operationDescription, endpoint);
             bool isGet = operationDescription.Behaviors.Find<WebInvokeAttribute>()?.Method == "GET";
             MessagePartDescriptionCollection parts = operationDescription.Messages[0].Body.Parts;
-            return parts.Count > 1 && !isGet ? new JsonPartsFormatter(parts, formatter) : formatter;
+            return new JsonPartsFormatter(parts.Count > 1 && !isGet ? parts : null, formatter);
         }
 
         /// <summary>
-        /// Reads each part from the member of the JSON body object with its name (missing: the type's default);
-        /// replies are written by the base formatter.
+        /// Reads each part from the member of the JSON body object with its name (missing: the type's default),
+        /// without parts as the base formatter does; replies are written by the base formatter.
         /// </summary>
         private class JsonPartsFormatter : IDispatchMessageFormatter
         {
@@ -126,6 +126,16 @@ namespace Galtarix.GALNEREL.Example
             {
                 try
                 {
+                    object unread;
+                    if (message.Properties.TryGetValue(EmptyBodyEncodingElement.UnreadBody, out unread))
+                    {
+                        throw (Exception)unread;
+                    }
+                    if (_parts == null)
+                    {
+                        _baseFormatter.DeserializeRequest(message, parameters);
+                        return;
+                    }
                     var body = new XmlDocument { PreserveWhitespace = true };
                     body.Load(message.GetReaderAtBodyContents());
                     for (int i = 0; i < _parts.Count; i++)
@@ -153,10 +163,13 @@ namespace Galtarix.GALNEREL.Example
 
     /// <summary>
     /// The web message encoding, reading an empty request body as "{}": Mono's throws on an empty JSON body
-    /// outside any handler, which ends the process.
+    /// outside any handler, which ends the process. A body it cannot read is read as "{}" too, with the error
+    /// kept under UnreadBody for the request formatter.
     /// </summary>
     internal class EmptyBodyEncodingElement : MessageEncodingBindingElement
     {
+        public const string UnreadBody = "UnreadBody";
+
         private readonly MessageEncodingBindingElement _inner;
 
         public EmptyBodyEncodingElement(MessageEncodingBindingElement inner)
@@ -216,7 +229,16 @@ namespace Galtarix.GALNEREL.Example
             {
                 var body = new MemoryStream();
                 stream.CopyTo(body);
-                return _inner.ReadMessage(body.Length == 0 ? new MemoryStream(Encoding.UTF8.GetBytes("{}")) : new MemoryStream(body.ToArray()), maxSizeOfHeaders, contentType);
+                try
+                {
+                    return _inner.ReadMessage(body.Length == 0 ? new MemoryStream(Encoding.UTF8.GetBytes("{}")) : new MemoryStream(body.ToArray()), maxSizeOfHeaders, contentType);
+                }
+                catch (XmlException e)
+                {
+                    Message message = _inner.ReadMessage(new MemoryStream(Encoding.UTF8.GetBytes("{}")), maxSizeOfHeaders, contentType);
+                    message.Properties[UnreadBody] = e;
+                    return message;
+                }
             }
 
             public override void WriteMessage(Message message, Stream stream) => _inner.WriteMessage(message, stream);

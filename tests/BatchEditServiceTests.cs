@@ -7,6 +7,7 @@ using Galtarix.GALNEREL.Common;
 using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services;
 using Galtarix.GALNEREL.Services.BatchEdit;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Galtarix.GALNEREL.Tests
@@ -223,6 +224,24 @@ namespace Galtarix.GALNEREL.Tests
             Assert.Equal(layout, Layout(_batch.RootFolder));
             Assert.Equal(size, PageImage(Doc(1).Pages[0]));
             Assert.True(File.Exists(Path.Combine(BatchFolder(Id), "Doc0001_2.json")));
+        }
+
+        [Fact]
+        public void InVerification_ADocumentOfAClassTheProjectLacks_StaysOutAfterAnEdit()
+        {
+            using (var app = new ServiceFixture(LoginModule.Verification))
+            {
+                string file = Path.Combine(app.BatchFolder("B0002"), "Folder.json");
+                JObject stored = JObject.Parse(File.ReadAllText(file));
+                stored.SelectTokens("$..DocInfos[*]").First()["ExtractionClass"] = "Memo";
+                File.WriteAllText(file, stored.ToString());
+                List<string> shown = Docs(new BatchService().GetBatch("B0002", null).RootFolder).Select(d => d.Id).ToList();
+
+                BatchEditResults result = _service.CreateFolder("B0002", "-1", null);
+
+                Assert.Single(shown);
+                Assert.Equal(shown, Docs(result.RootFolder).Select(d => d.Id));
+            }
         }
 
         [Theory]

@@ -357,6 +357,19 @@ namespace Galtarix.GALNEREL.Tests
                 Json(doc.XDocInfo.FileName)["Annotations"].Select(a => (string)a["Text"]));
         }
 
+        [Fact]
+        public void CreateAnnotation_InCorrection_IsAnError_AndStoresNothing()
+        {
+            Open("B0003", LoginModule.Correction);
+            Document doc = Loaded(0);
+            int before = Json(doc.XDocInfo.FileName)["Annotations"]?.Count() ?? 0;
+
+            Assert.Throws<ApplicationException>(() => _service.CreateAnnotation("B0003", doc.Id, new Annotation(new Cascade.XDoc.CscXDocAnnotation { Author = "tester", TimeStamp = "2024-05-01 10:00:00", Text = "note" })));
+
+            new BatchService().SuspendBatch("B0003", null, null, false);
+            Assert.Equal(before, Json(doc.XDocInfo.FileName)["Annotations"]?.Count() ?? 0);
+        }
+
         /// <summary>The rejection and its note go to the document's XValues, only while AllowRejection is on.</summary>
         [Theory]
         [InlineData(true, true, "1", "Pages missing")]

@@ -191,6 +191,10 @@ namespace Galtarix.GALNEREL.Services
                 {
                     doc = new Document(token.LoginModule, token.ModuleStep, batch, folder, info);
                 }
+                if (!Folder.IsShown(token.LoginModule, batch.Project, doc))
+                {
+                    continue;
+                }
                 if (Repage(batch, doc, pages) | isNew | doc.ParentFolder != folder)
                 {
                     BackendNotifier.DocumentChanged(token, batch, info);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Galtarix.GALNEREL.Backend;
@@ -75,7 +76,16 @@ namespace Galtarix.GALNEREL.Services
         {
             Document doc = Opened(batchID).FindAndLoadDocument(docID);
             doc.XDoc.Annotations.Add(annotation.cscAnnotation);
-            return Stored(doc, annotation);
+            try
+            {
+                return Stored(doc, annotation);
+            }
+            catch (Exception)
+            {
+                // Not kept in a module without annotations (see Document.UpdateAnnotations).
+                doc.XDoc.Annotations.RemoveAt(doc.XDoc.Annotations.Count - 1);
+                throw;
+            }
         }
 
         /// <summary>

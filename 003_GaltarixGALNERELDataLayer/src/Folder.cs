@@ -363,40 +363,8 @@ namespace Galtarix.GALNEREL.DataLayer
                 // Document is constructed before filtering, so even documents that get skipped are
                 // created, and docIndex advances for every one of them.
                 Document currentDocument = new Document(loginModule, moduleStep, batch, this, rootFolder.GetDocInfoByGlobalIndex(docIndex++));
-                try
+                if (!IsShown(loginModule, project, currentDocument))
                 {
-                    switch (loginModule)
-                    {
-                        case LoginModule.Validation:
-                            break;
-                        case LoginModule.Verification:
-                            // The result is discarded; the call only has to throw when the class
-                            // is missing, which skips the document.
-                            project.GetClassByName(currentDocument.DocClassName);
-                            break;
-                        case LoginModule.Correction:
-                            if (currentDocument.CorrectionFieldCount == 0)
-                            {
-                                // In a correction report, documents with no correction fields or
-                                // no class are left out.
-                                continue;
-                            }
-
-                            if (string.IsNullOrEmpty(currentDocument.DocClassName))
-                            {
-                                continue;
-                            }
-
-                            project.GetClassByName(currentDocument.DocClassName);
-                            break;
-                        default:
-                            // In any other module, no documents are added to the folder.
-                            continue;
-                    }
-                }
-                catch (Exception)
-                {
-                    // Document class or project not found
                     continue;
                 }
 
@@ -405,6 +373,52 @@ namespace Galtarix.GALNEREL.DataLayer
                 Documents.Add(currentDocument);
                 batch.AddDocument(currentDocument);
             }
+        }
+
+        /// <summary>
+        /// Whether the module shows the document: Verification leaves out documents whose class the project
+        /// lacks, Correction those without correction fields or class.
+        /// </summary>
+        internal static bool IsShown(LoginModule loginModule, Project project, Document currentDocument)
+        {
+            try
+            {
+                switch (loginModule)
+                {
+                    case LoginModule.Validation:
+                        break;
+                    case LoginModule.Verification:
+                        // The result is discarded; the call only has to throw when the class
+                        // is missing, which skips the document.
+                        project.GetClassByName(currentDocument.DocClassName);
+                        break;
+                    case LoginModule.Correction:
+                        if (currentDocument.CorrectionFieldCount == 0)
+                        {
+                            // In a correction report, documents with no correction fields or
+                            // no class are left out.
+                            return false;
+                        }
+
+                        if (string.IsNullOrEmpty(currentDocument.DocClassName))
+                        {
+                            return false;
+                        }
+
+                        project.GetClassByName(currentDocument.DocClassName);
+                        break;
+                    default:
+                        // In any other module, no documents are added to the folder.
+                        return false;
+                }
+            }
+            catch (Exception)
+            {
+                // Document class or project not found
+                return false;
+            }
+
+            return true;
         }
 
         private void LoadFieldsForModuleStep(LoginModule loginModule, Project project, int moduleStep)
