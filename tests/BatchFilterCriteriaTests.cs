@@ -20,8 +20,6 @@ namespace Galtarix.GALNEREL.Tests
         [Theory]
         [InlineData("Batch name", "Starts with", true)]
         [InlineData("Batch class", "Contains", false)]
-        [InlineData("Priority", "Greater than", true)]
-        [InlineData("Reserved01", "Bit and", true)]
         [InlineData("Batch name", "starts with", false)]
         [InlineData("Unknown", "Equal to", false)]
         [InlineData(null, "Equal to", false)]

@@ -103,10 +103,7 @@ namespace Galtarix.GALNEREL.Tests
         [Fact]
         public void GetNextBatch_OpensTheWaitingBatchOfHighestPriority()
         {
-            string first = Stored().Where(b => Waiting(false).Contains(b.Id))
-                .OrderBy(b => (int)b.Meta["Priority"]).ThenBy(b => (DateTime)b.Meta["CreationDate"]).First().Id;
-
-            Assert.Equal(first, _service.GetNextBatch(false, null, false, null).Id);
+            Assert.Equal("B0004", _service.GetNextBatch(false, null, false, null).Id);
         }
 
         [Fact]

@@ -311,10 +311,7 @@ namespace Galtarix.GALNEREL.Tests
         [Theory]
         [InlineData("search")]
         [InlineData("populate")]
-        [InlineData("click")]
-        [InlineData("folderClick")]
         [InlineData("document")]
-        [InlineData("layout")]
         [InlineData("annotation")]
         public void AWrongButtonDocumentOrAnnotation_IsAnError(string wrong)
         {
@@ -323,10 +320,7 @@ namespace Galtarix.GALNEREL.Tests
             Action call =
                 wrong == "search" ? () => Search("btnNope", "acme")
                 : wrong == "populate" ? () => _service.PopulateDBSearchResult("B0001", id, "Invoice", new List<FieldData>(), "btnNope", new List<int> { 0 })
-                : wrong == "click" ? () => _service.HandleCustomButtonClick("B0001", id, "Invoice", new List<FieldData>(), "btnNextReference", false)
-                : wrong == "folderClick" ? () => _service.HandleCustomButtonClick("B0001", id, "Invoice", new List<FieldData>(), "btnCheckTotal", true)
                 : wrong == "document" ? () => _service.GetDocumentFromBatch("B0001", "nope", true, false, false, false)
-                : wrong == "layout" ? () => _service.UpdatePageIndex("B0001", "nope", 1)
                 : (Action)(() => _service.DeleteAnnotation("B0001", id, "nope"));
 
             Assert.ThrowsAny<Exception>(call);

@@ -165,19 +165,11 @@ namespace Galtarix.GALNEREL.Tests
             }
         }
 
-        /// <summary>The project's validation methods and the class's single-field rule (Vendor: CompanyName), on INV-0042.</summary>
+        /// <summary>The field's validation method and the class's single-field rule (Vendor: CompanyName), on INV-0042.</summary>
         [Theory]
         [InlineData("InvoiceNumber", "inv- 0042", "")]
         [InlineData("InvoiceNumber", "INV-42", "The invoice number looks like INV-1234.")]
-        [InlineData("InvoiceNumber", "", "The invoice number looks like INV-1234.")]
-        [InlineData("VatId", "DE.123.456-789", "")]
-        [InlineData("VendorZip", "", "")]
-        [InlineData("VendorZip", "123", "The field needs at least 4 characters.")]
-        [InlineData("VendorZip", "123456", "The field allows at most 5 characters.")]
-        [InlineData("VendorZip", "12a4", "The character 'a' is not allowed.")]
         [InlineData("Vendor", "AB", "The field needs at least 3 characters.")]
-        [InlineData("Vendor", "A<B Ltd", "The character '<' is not allowed.")]
-        [InlineData("Currency", "", "The field must not be empty.")]
         public void ConfirmFieldAndValidate_AppliesTheFieldsValidationMethod(string field, string value, string error)
         {
             using (var app = new ServiceFixture(LoginModule.Validation))

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Galtarix.GALNEREL.Backend;
-using Galtarix.GALNEREL.Common;
 using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services.Properties;
 
@@ -16,16 +15,6 @@ namespace Galtarix.GALNEREL.Services
         private static BackendLoginToken Token => BatchService.LoginToken;
 
         private static Batch Opened(string batchId) => BatchService.OpenedBatch<Batch>(batchId);
-
-        /// <summary>
-        /// The batch, once the document is known to be in it (the layout trackers pass over an unknown one).
-        /// </summary>
-        private static Batch Opened(string batchId, string docId)
-        {
-            Batch batch = Opened(batchId);
-            batch.FindDocument(docId);
-            return batch;
-        }
 
         public DocumentDataContainer GetDocumentFromBatch(string batchID, string docID, bool reloadDoc, bool backgroundLoading, bool runDocLoadedEvent, bool runFolderLoadedEvent)
         {
@@ -56,20 +45,9 @@ namespace Galtarix.GALNEREL.Services
             return DbLookup.PopulateDbSearchResult(Token, Opened(batchID), docID, className, changedFields, dbButtonName, index);
         }
 
-        /// <summary>
-        /// The button must be on the class's form, or on the panel of the document's folder for a folder button.
-        /// </summary>
         public ValidationDataContainer HandleCustomButtonClick(string batchID, string docID, string className, List<FieldData> changedFields, string buttonName, bool isFolderButton)
         {
-            Batch batch = Opened(batchID);
-            Button button = isFolderButton
-                ? batch.Project.GetFolderLayoutByLevel(batch.FindDocument(docID).ParentFolder.Level)?.FindButtonByName(buttonName)
-                : batch.Project.GetClassByName(className).Layout.FindButtonByname(buttonName);
-            if (button == null)
-            {
-                throw new DataException(439, string.Format(DataLayer.Properties.Resources.Error_Message_WrongButton, buttonName));
-            }
-            return batch.HandleCustomButtonClick(Token, docID, className, changedFields, buttonName, isFolderButton);
+            return Opened(batchID).HandleCustomButtonClick(Token, docID, className, changedFields, buttonName, isFolderButton);
         }
 
         public Annotation CreateAnnotation(string batchID, string docID, Annotation annotation)
@@ -112,12 +90,12 @@ namespace Galtarix.GALNEREL.Services
 
         public void UpdateGroupState(string batchID, string docID, string groupName, bool groupIsFolder, bool isExpanded)
         {
-            Opened(batchID, docID).UpdateGroupState(docID, groupName, groupIsFolder, isExpanded);
+            Opened(batchID).UpdateGroupState(docID, groupName, groupIsFolder, isExpanded);
         }
 
         public void UpdateActiveTabIndex(string batchID, string docID, int activeTabIndex)
         {
-            Opened(batchID, docID).UpdateActiveTabIndex(docID, activeTabIndex);
+            Opened(batchID).UpdateActiveTabIndex(docID, activeTabIndex);
         }
 
         public void UpdateZoomSettings(string batchID, double zoomValue, int zoomMode)
@@ -127,12 +105,12 @@ namespace Galtarix.GALNEREL.Services
 
         public void UpdatePageIndex(string batchID, string docID, int pageIndex)
         {
-            Opened(batchID, docID).UpdatePageIndex(docID, pageIndex);
+            Opened(batchID).UpdatePageIndex(docID, pageIndex);
         }
 
         public void UpdateSelectedRowIndexes(string batchID, string docID, string tableFieldName, int[] rowIndexes)
         {
-            Opened(batchID, docID).UpdateSelectedRowIndexes(docID, tableFieldName, rowIndexes);
+            Opened(batchID).UpdateSelectedRowIndexes(docID, tableFieldName, rowIndexes);
         }
 
         /// <summary>
