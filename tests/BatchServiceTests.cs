@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel.Channels;
 using System.Xml.Linq;
@@ -66,6 +67,7 @@ namespace Galtarix.GALNEREL.Tests
             Assert.Equal(Root(BatchFolder(id)).GetTotalDocumentCount(), batch.NumDocs);
             Assert.Equal(Root(BatchFolder(id)).Fields.Select(f => f.Text), batch.RootFolder.Fields.Select(f => f.Value.Split('\n')[0])); // combo values carry "\n<tag>"
             Assert.NotNull(batch.Project);
+            new DataContractSerializer(typeof(Project)).WriteObject(Stream.Null, batch.Project); // combo fill styles included
             Assert.Same(batch, BatchService.GetBatchFromSession(null));
             Assert.Equal("tester", (string)JObject.Parse(File.ReadAllText(Path.Combine(BatchFolder(id), "Batch.json")))["LockedBy"]);
 
@@ -127,6 +129,22 @@ namespace Galtarix.GALNEREL.Tests
             Batch reopened = _service.GetBatch(id, null);
             Document stored = reopened.GlobalDocumentIndexTable.Values.Cast<Document>().First();
             Assert.Equal("Edited 42", reopened.GetDocumentFromBatch(BatchService.LoginToken, stored.Id, true, false, false, false).Doc.FindField(fieldName).Value);
+        }
+
+        [Fact]
+        public void SuspendBatch_MarksOrUnmarksTheDocumentForSpecificLearning_AsTheClientSays_ButKeepsAutomaticTraining()
+        {
+            string id = Waiting(false)[0], file = Path.Combine(BatchFolder(id), "Doc0001.json"); // its first document, Vendor trains automatically
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"Name\": \"Vendor\",", "\"Name\": \"Vendor\", \"Modified\": true,"));
+            foreach ((bool sent, bool editVendor, bool marked) in new[] { (true, false, true), (false, false, false), (false, true, true) })
+            {
+                DocumentModified changed = Wire<DocumentModified>(Load(id, 0));
+                changed.SpecificOnlineEnabled = sent;
+                changed.Fields.First(f => f.Name == "Vendor").UserChanged = editVendor;
+                _service.SuspendBatch(id, null, new List<DocumentModified> { changed }, false);
+                Assert.Equal(marked, Load(id, 0).SpecificOnlineEnabled);
+                _service.SuspendBatch(id, null, null, false);
+            }
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Galtarix.Cascade.Project;
 using Galtarix.GALNEREL.Backend;
 using Galtarix.GALNEREL.DataLayer;
 using Galtarix.GALNEREL.Services;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -202,6 +203,21 @@ namespace Galtarix.GALNEREL.Tests
             var statistic = batch.FindDocument(served[0].DocId).XDoc.UsrStatistics.Last();
             Assert.Equal((3 + 4 + 5, 1000 + 2000 + 4000, "20240310090200"), (statistic.Keystrokes, statistic.TimeSpan, statistic.DateTime));
             Assert.Equal(5, batch.FindDocument(served[0].DocId).XDocInfo.ActiveSessionStatistics.FieldStatistics.get_ItemByName(served[1].Name).Keystrokes);
+        }
+
+        [Fact]
+        public void SetCorrectionFields_TakesBackAnEmptyFieldWithoutAPosition()
+        {
+            JObject doc = StoredDoc(0);
+            ((JObject)doc["Fields"].First(f => (bool?)f["ShowInCorrection"] == true)).Merge(JObject.Parse("{Text: '', PageIndex: -1, Words: [], Chars: []}"),
+                new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            File.WriteAllText(StoredFile((string)DocInfos[0]["File"]), doc.ToString());
+            BatchCorrection batch = Open();
+            FieldDataCorrection empty = _service.GetCorrectionFields(Id, 0, batch.CorrectionFieldCount).First(f => f.Value == "" && f.PageIndex < 0);
+
+            _service.SetCorrectionFields(Id, new List<FieldDataCorrection> { Sent(empty, f => { }) });
+
+            Assert.False(batch.FieldsForCorrection.Single(f => f.DocId == empty.DocId && f.Name == empty.Name).Valid);
         }
 
         [Theory]

@@ -129,11 +129,11 @@ namespace Galtarix.GALNEREL.DataLayer
                 Project = null;
             }
 
+            this.ReclassifyTracker.SuspendEvents();
+            this.ScriptLayoutChangeTracker.SuspendEvents();
             foreach (Document doc in this.GlobalDocumentIndexTable.Values) { doc.Clear(); }
             foreach (Folder folder in this.GlobalFolderIndexTable.Values) { folder.Clear(); }
 
-            this.ReclassifyTracker.SuspendEvents();
-            this.ScriptLayoutChangeTracker.SuspendEvents();
             // The list is cleared while the eviction handler is still attached, so clearing may
             // still unload images. The handler is detached only after that.
             LatestLoadedDocumentsOrImages.Clear();
@@ -558,6 +558,7 @@ namespace Galtarix.GALNEREL.DataLayer
             {
                 DocClass docClass = null;
                 Document doc = FindDocument(docModified.Id);
+                bool specificOnlineEnabled = doc.SpecificOnlineEnabled;
                 try
                 {
                     docClass = Project.GetClassByName(docModified.DocClassName);
@@ -606,10 +607,11 @@ namespace Galtarix.GALNEREL.DataLayer
                     }
 
                     // Runs when the enabled flag changed, and also whenever it is already on, so
-                    // an enabled document refreshes its learning data on every sync.
+                    // an enabled document refreshes its learning data on every sync. The client's
+                    // choice wins, but training that the field sync above turned on is kept.
                     if ((doc.SpecificOnlineEnabled != docModified.SpecificOnlineEnabled) || doc.SpecificOnlineEnabled)
                     {
-                        if (doc.SpecificOnlineEnabled)
+                        if (doc.SpecificOnlineEnabled && (docModified.SpecificOnlineEnabled || !specificOnlineEnabled))
                         {
                             doc.UpdateSpecificOnlineLearning(loginToken.UserName, doc.XDocInfo.FileName);
                             docModified.SpecificOnlineEnabled = doc.SpecificOnlineEnabled;

@@ -3,11 +3,11 @@ using System.Runtime.Serialization;
 namespace Galtarix.GALNEREL.DataLayer
 {
     /// <summary>
-    /// No EnumMember attributes, unlike the other enums here.
+    /// Where a combo box takes its items from.
     /// </summary>
     [DataContract]
     public enum ComboBoxFillStyleEnum
     {
-        List, Dictionary, Script
+        [EnumMember] List, [EnumMember] Dictionary, [EnumMember] Script
     }
 }

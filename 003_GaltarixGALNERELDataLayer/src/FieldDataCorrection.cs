@@ -171,7 +171,7 @@ namespace Galtarix.GALNEREL.DataLayer
             else if (XDocField.Chars != null)
             {
                 //Chars XDoc coordinates are System.Drawing.Bitmap coordinates, measured in pixels
-                Page page = doc.Pages[PageIndex];
+                Page page = PageIndex < 0 ? null : doc.Pages[PageIndex];
 
                 for (int i = 0; i < field.Chars.Count; ++i)
                 {

@@ -112,7 +112,7 @@ namespace Galtarix.GALNEREL.DataLayer
             // is inherited, and failing that the definition's own panel is used.
             if (cscFolderDef.LocalFolderValidationPanel != null)
             {
-                CscValidationPanel = cscFolderDef.FolderValidationPanel;
+                CscValidationPanel = cscFolderDef.LocalFolderValidationPanel;
                 IsLocalValidationPanel = true;
             }
             else

@@ -437,7 +437,8 @@ namespace Galtarix.GALNEREL.DataLayer
 					switch(loginModule)
 					{
 						case(LoginModule.Validation):
-							// In Validation only levels up to moduleStep produce a layout, and
+							// In Validation every level gets a layout once moduleStep reaches the
+							// folder validation instance, as Folder loads its fields then, and
 							// each receives the layout built just before it.
 							if (moduleStep >= currentFolderLevel)
 							{
