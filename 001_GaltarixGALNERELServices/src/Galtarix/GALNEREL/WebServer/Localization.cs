@@ -80,7 +80,16 @@ namespace Galtarix.GALNEREL.WebServer
             // Runs when neither the full tag nor the base file exists. The "??" pattern matches
             // only two-character region codes, for example "fr" finds "fr-CA.js". The file system
             // sets the order of the matches, so the first one picked is not guaranteed.
-            var filePaths = Directory.GetFiles(path, languageUsed + "-??.js");
+            string[] filePaths;
+            try
+            {
+                filePaths = Directory.GetFiles(path, languageUsed + "-??.js");
+            }
+            catch
+            {
+                //if languageUsed is not a valid search pattern
+                return DEFAULT_LOCALE_STRING;
+            }
             if (filePaths.Length == 0)
                 return DEFAULT_LOCALE_STRING;
 
