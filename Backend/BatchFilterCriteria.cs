@@ -184,8 +184,7 @@ namespace Galtarix.GALNEREL.Backend
                 return true;
             }
 
-            var other1 = other;
-            return Equals(other1.Enabled, Enabled) && Equals(other1.Name, Name) && Equals(other1.Field, Field) && Equals(other1.Op, Op) && Equals(other1.Value, Value);
+            return Equals(other.Enabled, Enabled) && Equals(other.Name, Name) && Equals(other.Field, Field) && Equals(other.Op, Op) && Equals(other.Value, Value);
         }
 
         public override bool Equals(object obj)
@@ -204,8 +203,7 @@ namespace Galtarix.GALNEREL.Backend
             {
                 return false;
             }
-            var obj1 = (BatchFilterCriteria)obj;
-            return Equals(obj1);
+            return Equals((BatchFilterCriteria)obj);
         }
 
         /// <summary>
