@@ -216,9 +216,7 @@ namespace Galtarix.GALNEREL.Services
             // LoadClassAndFieldData overwrites it.
             bool forceFireDocumentLoadedEvent = (this.DocClassName != this.xDoc.ExtractionClass); // If the class changed, fire the event.
 
-            DocClass foundClass = this.LoadClassAndFieldData(project, forceFireDocumentLoadedEvent);
-
-            return foundClass;
+            return this.LoadClassAndFieldData(project, forceFireDocumentLoadedEvent);
         }
 
         /// <summary>
