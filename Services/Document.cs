@@ -657,27 +657,27 @@ namespace Galtarix.GALNEREL.Services
                 }
             }
 
-            string tmp = string.Empty;
+            string displayName = string.Empty;
             if (displayTextTemplate != null)
             {
-                tmp = HelperFunctions.GetDisplayTextForDocument(displayTextTemplate, XDocInfo,  false);
+                displayName = HelperFunctions.GetDisplayTextForDocument(displayTextTemplate, XDocInfo,  false);
             }
             else
             {
                 if (!string.IsNullOrEmpty(XDocInfo.Displayname))
                 {
-                    tmp = XDocInfo.Displayname;
+                    displayName = XDocInfo.Displayname;
                 }
                 else
                 {
                     // Fallback is the one-based folder position and the class, for example index 2
                     // and class Invoice give "3: Invoice".
-                    tmp = string.Format("{0}{1}{2}", (XDocInfo.IndexInFolder + 1), ": ", rootClassification);
+                    displayName = string.Format("{0}{1}{2}", (XDocInfo.IndexInFolder + 1), ": ", rootClassification);
                 }
             }
 
-            this.DisplayName = tmp;
-            this.EncodedDisplayName = BatchService.EncodeValue(tmp);
+            this.DisplayName = displayName;
+            this.EncodedDisplayName = BatchService.EncodeValue(displayName);
         }
 
         /// <summary>
