@@ -135,8 +135,7 @@ namespace Galtarix.GALNEREL.DataLayer
             bool limitReached;
             var searchResult = GenerateSearchResult(button, out limitReached);
             UpdateRowDefinationWithDataType(button);
-            var gridSet = new GridDataSet<DbRowResult>(searchResult.ToArray(), new GridMetaData(button.RowsDef.ToArray())) { LimitedRecords = limitReached, ImmediateSearchHit = resultTable.IsValidImmediateSearchHit, ImmediateSearchValueSearchedInAllColumns = searchedInAllColumns, ImmediateSearchValues = searchedInAllColumnsRel };
-            return gridSet;
+            return new GridDataSet<DbRowResult>(searchResult.ToArray(), new GridMetaData(button.RowsDef.ToArray())) { LimitedRecords = limitReached, ImmediateSearchHit = resultTable.IsValidImmediateSearchHit, ImmediateSearchValueSearchedInAllColumns = searchedInAllColumns, ImmediateSearchValues = searchedInAllColumnsRel };
         }
 
         /// <summary>
