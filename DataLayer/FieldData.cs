@@ -101,7 +101,7 @@ namespace Galtarix.GALNEREL.DataLayer
 
             if (FieldStyle == FieldDefStyle.Combobox)
             {
-                recoValue.Append('\n');
+                recoValue.Append(ComboBoxSettings.COMBOBOX_VALUE_SEP);
                 recoValue.Append('0');
             }
 
@@ -116,7 +116,7 @@ namespace Galtarix.GALNEREL.DataLayer
             {
                 // Only the last newline is cut, so a combobox text that itself contains newlines
                 // keeps all but the final suffix; a value with no newline is written as is.
-                int ind = value.LastIndexOf('\n');
+                int ind = value.LastIndexOf(ComboBoxSettings.COMBOBOX_VALUE_SEP);
                 if (ind != -1)
                 {
                     xFieldValue = value.Substring(0, ind);

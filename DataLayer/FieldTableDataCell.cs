@@ -70,7 +70,7 @@ namespace Galtarix.GALNEREL.DataLayer
             {
                 // Combobox values carry an appended newline and "0" after the text; for example
                 // "abc" becomes "abc\n0".
-                textBuilder.Append('\n').Append("0");
+                textBuilder.Append(ComboBoxSettings.COMBOBOX_VALUE_SEP).Append("0");
             }
             Value = textBuilder.ToString();
             EncodedValue = Utils.EncodeValue(textBuilder.ToString());
