@@ -251,13 +251,13 @@ namespace Galtarix.GALNEREL.DataLayer
 
         static CscDatabase GetDatabase(Project project, string databaseName)
         {
-            CscSQLDataTable result;
+            CscSQLDataTable sqlTable;
             CscDatabase returnVal;
             try
             {
                 // Looking up a missing database name throws here and is reported as a wrong-source
                 // error.
-                result = project.CscProject.Databases.ItemByName[databaseName].SQLTable;
+                sqlTable = project.CscProject.Databases.ItemByName[databaseName].SQLTable;
                 returnVal = project.CscProject.Databases.ItemByName[databaseName];
             }
             catch (Exception)
@@ -265,19 +265,19 @@ namespace Galtarix.GALNEREL.DataLayer
                 throw new ApplicationException(Properties.Resources.Error_Message_DBSQLWrongSource);
             }
 
-            // If FieldCount throws, query stays 0. An unreachable database and a table with no
+            // If FieldCount throws, fieldCount stays 0. An unreachable database and a table with no
             // fields both end in the no-connection error.
-            int query = 0;
+            int fieldCount = 0;
             try
             {
-                query = result.FieldCount();
+                fieldCount = sqlTable.FieldCount();
             }
             catch (Exception)
             {
 
             }
 
-            if (query == 0)
+            if (fieldCount == 0)
             {
                 throw new ApplicationException(Properties.Resources.Error_Message_DBNoConnection);
             }

@@ -372,10 +372,10 @@ namespace Galtarix.GALNEREL.DataLayer
             if (field.Table.ChangedCells == null)
                 return;
 
-            foreach (FieldTableDataCell fieldData in field.Table.ChangedCells)
+            foreach (FieldTableDataCell changedCell in field.Table.ChangedCells)
             {
-                int rowIndex = fieldData.Row;
-                int colIndex = fieldData.Col;
+                int rowIndex = changedCell.Row;
+                int colIndex = changedCell.Col;
 
                 GridColumnDef columnDef = fieldTableDef.ColumnDefs[colIndex];
                 // Column 0 is skipped and is not an XDoc column: XDoc cells are read at colIndex -
@@ -386,7 +386,7 @@ namespace Galtarix.GALNEREL.DataLayer
                 FieldTableDataRow row = this.Table.Rows[rowIndex];
                 FieldTableDataCell cell = (FieldTableDataCell)row.Cells[colIndex];
 
-                if (cell.Valid != fieldData.Valid)
+                if (cell.Valid != changedCell.Valid)
                 {
                     cell.SetDirty();
                     row.SetDirty();
@@ -394,15 +394,15 @@ namespace Galtarix.GALNEREL.DataLayer
                 }
 
                 // Anything after the first newline is dropped, e.g. "12.50\n87" stores "12.50".
-                int confIndex = fieldData.Value.IndexOf('\n');
-                cell.Value = confIndex < 0 ? fieldData.Value : fieldData.Value.Substring(0, confIndex);
-                cell.EncodedValue = Utils.EncodeValue(confIndex < 0 ? fieldData.Value : fieldData.Value.Substring(0, confIndex));
+                int confIndex = changedCell.Value.IndexOf('\n');
+                cell.Value = confIndex < 0 ? changedCell.Value : changedCell.Value.Substring(0, confIndex);
+                cell.EncodedValue = Utils.EncodeValue(confIndex < 0 ? changedCell.Value : changedCell.Value.Substring(0, confIndex));
 
-                cell.Height = fieldData.Height;
-                cell.Left = fieldData.Left;
-                cell.Top = fieldData.Top;
-                cell.Width = fieldData.Width;
-                cell.PageIndex = fieldData.PageIndex;
+                cell.Height = changedCell.Height;
+                cell.Left = changedCell.Left;
+                cell.Top = changedCell.Top;
+                cell.Width = changedCell.Width;
+                cell.PageIndex = changedCell.PageIndex;
 
                 CscXDocTableCell xDocCell = XDocField.Table.Rows[rowIndex].Cells[colIndex - 1];
                 // Compared before the text is written so Modified can be restored when the cell
@@ -410,10 +410,10 @@ namespace Galtarix.GALNEREL.DataLayer
                 bool cellTextChanged = xDocCell.Text != cell.Value;
                 bool oldModified = xDocCell.Modified;
 
-                if (fieldData.SourceWords != null)
+                if (changedCell.SourceWords != null)
                 {
                     CscXDocWords words = doc.XDoc.Words;
-                    foreach (Word word in fieldData.SourceWords)
+                    foreach (Word word in changedCell.SourceWords)
                     {
                         // Words are added to the cell's existing word data; nothing is removed
                         // first.
@@ -421,7 +421,7 @@ namespace Galtarix.GALNEREL.DataLayer
                     }
                 }
 
-                if (fieldData.UserChanged)
+                if (changedCell.UserChanged)
                 {
                     //set user changed in XDoc statistics object for table cells
                     doc.XDocInfo.ActiveSessionStatistics.FieldStatistics.SetCellUserChanged(xDocCell, true);

@@ -160,10 +160,10 @@ namespace Galtarix.GALNEREL.DataLayer
                 for (int rowIndex = 0; rowIndex < rowCount; rowIndex++)
                 {
                     //Cell data is also loaded inside the FieldTableDataRow constructor.
-                    FieldTableDataRow fieldTableData = new FieldTableDataRow(cscRows[rowIndex], rowIndex, doc, FieldDef);
-                    Rows.Add(fieldTableData);
+                    FieldTableDataRow row = new FieldTableDataRow(cscRows[rowIndex], rowIndex, doc, FieldDef);
+                    Rows.Add(row);
 
-                    foreach (FieldTableDataCell cell in fieldTableData.Cells)
+                    foreach (FieldTableDataCell cell in row.Cells)
                     {
                         ChangedCells.Add(cell);
                     }
