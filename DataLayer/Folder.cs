@@ -167,9 +167,9 @@ namespace Galtarix.GALNEREL.DataLayer
         {
             // Suspension runs from this folder up to the root, so every ancestor stays quiet while
             // a nested field changes.
-            for (Folder module = this; module != null; module = module.ParentFolder)
+            for (Folder folder = this; folder != null; folder = folder.ParentFolder)
             {
-                module.ChangeTracker.SuspendEvents();
+                folder.ChangeTracker.SuspendEvents();
             }
         }
 
@@ -180,9 +180,9 @@ namespace Galtarix.GALNEREL.DataLayer
         {
             // This must pair with SuspendChangeTracker and walk the same chain from this folder to
             // the root.
-            for (Folder module = this; module != null; module = module.ParentFolder)
+            for (Folder folder = this; folder != null; folder = folder.ParentFolder)
             {
-                module.ChangeTracker.ResumeEvents();
+                folder.ChangeTracker.ResumeEvents();
             }
         }
 

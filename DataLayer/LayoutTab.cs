@@ -426,7 +426,7 @@ namespace Galtarix.GALNEREL.DataLayer
 
 			if (project.FolderingEnabled)
 			{
-				int currentFolderLevel = project.FolderValidationInstance;
+				int folderValidationInstance = project.FolderValidationInstance;
 				// Levels run from 0 through the max level inclusive, e.g. max level 2 gives 3
 				// iterations.
 				int folderCount = project.GetMaxFolderLevel() + 1;
@@ -440,7 +440,7 @@ namespace Galtarix.GALNEREL.DataLayer
 							// In Validation every level gets a layout once moduleStep reaches the
 							// folder validation instance, as Folder loads its fields then, and
 							// each receives the layout built just before it.
-							if (moduleStep >= currentFolderLevel)
+							if (moduleStep >= folderValidationInstance)
 							{
 							    FolderLayout previousFolderLayout = null;
 							    if (_folderLayouts.Count > 0)

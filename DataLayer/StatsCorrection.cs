@@ -31,10 +31,10 @@ namespace Galtarix.GALNEREL.DataLayer
         public void Update(long start, int time, int keyStrokes)
         {
             //Performance in 100's of nanoseconds and date in UTC strings
-            var perfInMs = start * 10000 + new System.DateTime(1970, 1, 1).Ticks;
+            var ticks = start * 10000 + new System.DateTime(1970, 1, 1).Ticks;
 
             /* Updates the object from web */
-            _userStat.DateTime = new System.DateTime(perfInMs).ToString("yyyyMMddHHmmss");
+            _userStat.DateTime = new System.DateTime(ticks).ToString("yyyyMMddHHmmss");
             // time and keyStrokes add to the running totals, so calling again with the same values
             // counts them twice.
             _timeInMs += time;
