@@ -31,7 +31,7 @@ namespace Galtarix.GALNEREL.DataLayer
         public void Update(long start, int time, int keyStrokes)
         {
             //Performance in 100's of nanoseconds and date in UTC strings
-            var ticks = start * 10000 + new System.DateTime(1970, 1, 1).Ticks;
+            var ticks = start * System.TimeSpan.TicksPerMillisecond + new System.DateTime(1970, 1, 1).Ticks;
 
             /* Updates the object from web */
             _userStat.DateTime = new System.DateTime(ticks).ToString("yyyyMMddHHmmss");
