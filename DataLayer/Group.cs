@@ -116,13 +116,13 @@ namespace Galtarix.GALNEREL.DataLayer
             Fields = LoadFields(project, cscGroup.ValidationFields, cscClass.Fields);
         }
         /// <summary>
-        /// The folder definition is named cscClass but supplies folder fields, and _isFolder is set
-        /// after the chained constructors run.
+        /// The folder definition supplies folder fields, and _isFolder is set after the chained
+        /// constructors run.
         /// </summary>
-        public Group(Project project, CscValidationGroup cscGroup, CscFolderDef cscClass) : this(project, null, cscGroup)
+        public Group(Project project, CscValidationGroup cscGroup, CscFolderDef cscFolderDef) : this(project, null, cscGroup)
         {
             _isFolder = true;
-            Fields = LoadFields(project, cscGroup.ValidationFields, cscClass.FolderFields);
+            Fields = LoadFields(project, cscGroup.ValidationFields, cscFolderDef.FolderFields);
         }
 
         /// <summary>
