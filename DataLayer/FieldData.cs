@@ -384,7 +384,7 @@ namespace Galtarix.GALNEREL.DataLayer
                     continue;
 
                 FieldTableDataRow row = this.Table.Rows[rowIndex];
-                FieldTableDataCell cell = (FieldTableDataCell)row.Cells[colIndex];
+                FieldTableDataCell cell = row.Cells[colIndex];
 
                 if (cell.Valid != changedCell.Valid)
                 {
