@@ -582,22 +582,22 @@ namespace Galtarix.GALNEREL.Services
         {
             CscXValues values = this.XDocInfo.XValues;
 
-            if (values.get_ItemExists("AC_REJECTED_DOCUMENT"))
+            if (values.get_ItemExists(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT))
             {
                 this.Rejected = true;
-                this.RejectNote = values.get_Item("AC_REJECTED_DOCUMENT_NOTE");
+                this.RejectNote = values.get_Item(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT_NOTE);
                 this.EncodedRejectNote = BatchService.EncodeValue(this.RejectNote);
             }
 
             // Page rejection keys are numbered from 1, so page index 0 reads AC_REJECTED_PAGE1.
             for (int i = 0; i < Pages.Count; i++)
             {
-                if (values.get_ItemExists("AC_REJECTED_PAGE" + (i + 1)))
+                if (values.get_ItemExists(StringConstants.XVALUEKEY_AC_REJECTED_PAGE + (i + 1)))
                 {
                     hasRejectedPages = true;
                     Page page = Pages[i];
                     page.Rejected = true;
-                    page.RejectNote = values.get_Item("AC_REJECTED_PAGE_NOTE" + (i + 1));
+                    page.RejectNote = values.get_Item(StringConstants.XVALUEKEY_AC_REJECTED_PAGE_NOTE + (i + 1));
                 }
             }
         }
@@ -613,20 +613,20 @@ namespace Galtarix.GALNEREL.Services
             // untouched.
             if (Rejected)
             {
-                values.Set("AC_REJECTED_DOCUMENT", "1");
-                values.Set("AC_REJECTED_DOCUMENT_NOTE", RejectNote);
+                values.Set(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT, "1");
+                values.Set(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT_NOTE, RejectNote);
             }
             else
             {
                 // Existence is checked before each delete, so un-rejecting a document that was
                 // never rejected does nothing.
-                if (values.get_ItemExists("AC_REJECTED_DOCUMENT"))
+                if (values.get_ItemExists(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT))
                 {
-                    values.Delete("AC_REJECTED_DOCUMENT");
+                    values.Delete(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT);
                 }
-                if (values.get_ItemExists("AC_REJECTED_DOCUMENT_NOTE"))
+                if (values.get_ItemExists(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT_NOTE))
                 {
-                    values.Delete("AC_REJECTED_DOCUMENT_NOTE");
+                    values.Delete(StringConstants.XVALUEKEY_AC_REJECTED_DOCUMENT_NOTE);
                 }
             }
         }
