@@ -326,7 +326,7 @@ namespace Galtarix.GALNEREL.DataLayer
                 // One row binding per column, pointing at the cell whose index matches the
                 // column's Index. With a confidence column first, data column i is bound to
                 // cells[i + 1].
-                this.RowsDef.Add(new GridRowDef(colDef.DataIndex, string.Format("cells[{0}].cellText", colDef.Index), "auto", "none"));
+                this.RowsDef.Add(new GridRowDef(colDef.DataIndex, string.Format("cells[{0}].cellText", colDef.Index), GridColumnType.AUTO, GridColumnSortType.NONE));
             }
 
             var mappingCount = cscButton.MappingCount();
@@ -365,7 +365,7 @@ namespace Galtarix.GALNEREL.DataLayer
             {
                 var name = Galtarix.GALNEREL.DataLayer.Properties.Resources.DBLookup_ColName_Confidence;
                 // The data index "-1" marks the confidence column as not being a database column.
-                this.ColumnsDef.Add(new GridColumnDef(colIndex, "-1", name, name, name, true, true, false, string.Empty, 0, "auto"));
+                this.ColumnsDef.Add(new GridColumnDef(colIndex, "-1", name, name, name, true, true, false, string.Empty, 0, GridColumnType.AUTO));
                 colIndex = 1;
             }
 
@@ -401,19 +401,19 @@ namespace Galtarix.GALNEREL.DataLayer
             switch (cscSqlFieldType)
             {
                 case CscSQLFieldType.cscsqlDateTime:
-                    return "date";
+                    return GridColumnType.DATE;
 
                 case CscSQLFieldType.cscsqlText:
-                    return "string";
+                    return GridColumnType.STRING;
 
                 case CscSQLFieldType.cscsqlBoolean:
-                    return "bool";
+                    return GridColumnType.BOOLEAN;
 
                 case CscSQLFieldType.cscsqlNumber:
-                    return "float";
+                    return GridColumnType.FLOAT;
 
                 default:
-                    return "auto";
+                    return GridColumnType.AUTO;
             }
         }
 
@@ -567,14 +567,14 @@ namespace Galtarix.GALNEREL.DataLayer
             // always add confidence column for locator alternatives
             {
                 var name = Galtarix.GALNEREL.DataLayer.Properties.Resources.DBLookup_ColName_Confidence;
-                this.ColumnsDef.Add(new GridColumnDef(0, "-1", name, name, name, true, true, false, string.Empty, 0, "auto"));
+                this.ColumnsDef.Add(new GridColumnDef(0, "-1", name, name, name, true, true, false, string.Empty, 0, GridColumnType.AUTO));
             }
 
             // if no alternatives definition, use the text subfield name
             if (alternsCount == 0)
             {
                 string name = Galtarix.GALNEREL.DataLayer.Properties.Resources.DBLookup_ColName_Text;
-                this.ColumnsDef.Add(new GridColumnDef(1, "0", name, name, name, true, true, false, string.Empty, 0, "auto"));
+                this.ColumnsDef.Add(new GridColumnDef(1, "0", name, name, name, true, true, false, string.Empty, 0, GridColumnType.AUTO));
                 return;
             }
 
@@ -582,7 +582,7 @@ namespace Galtarix.GALNEREL.DataLayer
             for (int i = 0; i < alternsCount; ++i)
             {
                 string name = locatorDef.get_SubFieldName(i);
-                this.ColumnsDef.Add(new GridColumnDef(i + 1, i.ToString(), name, name, name, true, true, false, string.Empty, 0, "auto"));
+                this.ColumnsDef.Add(new GridColumnDef(i + 1, i.ToString(), name, name, name, true, true, false, string.Empty, 0, GridColumnType.AUTO));
             }
         }
 

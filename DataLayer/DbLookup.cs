@@ -175,16 +175,16 @@ namespace Galtarix.GALNEREL.DataLayer
             switch (columnType)
             {
                 case ColumnType.Number:
-                    type = "float";
-                    sortType = "asFloat";
+                    type = GridColumnType.FLOAT;
+                    sortType = GridColumnSortType.AS_FLOAT;
                     break;
                 case ColumnType.Boolean:
-                    type = "bool";
-                    sortType = "asUCString";
+                    type = GridColumnType.BOOLEAN;
+                    sortType = GridColumnSortType.AS_UC_STRING;
                     break;
                 default:
-                    type = "string";
-                    sortType = "asUCText";
+                    type = GridColumnType.STRING;
+                    sortType = GridColumnSortType.AS_UC_TEXT;
                     break;
             }
         }
