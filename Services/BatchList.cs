@@ -32,16 +32,16 @@ namespace Galtarix.GALNEREL.Services
             List<GridRowDef> rows = new List<GridRowDef>();
 
             columns.Add(new GridColumn("name", Resources.Resource.ColumnHeading_Name, "name"));
-            rows.Add(new GridRowDef("name", "name", "auto", "none"));
+            rows.Add(new GridRowDef("name", "name", GridColumnType.AUTO, GridColumnSortType.NONE));
 
             columns.Add(new GridColumn("batchType", Resources.Resource.ColumnHeading_BatchType, "batchType"));
-            rows.Add(new GridRowDef("batchType", "batchType", "auto", "none"));
+            rows.Add(new GridRowDef("batchType", "batchType", GridColumnType.AUTO, GridColumnSortType.NONE));
 
             columns.Add(new GridColumn("status", Resources.Resource.ColumnHeading_Status, "status"));
-            rows.Add(new GridRowDef("status", "status", "auto", "none"));
+            rows.Add(new GridRowDef("status", "status", GridColumnType.AUTO, GridColumnSortType.NONE));
 
             columns.Add(new GridColumn("ID", Resources.Resource.ColumnHeading_ID, "ID"));
-            rows.Add(new GridRowDef("ID", "ID", "auto", "none"));
+            rows.Add(new GridRowDef("ID", "ID", GridColumnType.AUTO, GridColumnSortType.NONE));
 
             // A null dictionary yields only the four fixed columns.
             if (extraData != null)
@@ -55,7 +55,7 @@ namespace Galtarix.GALNEREL.Services
                     // Each extra row binds to the path extradata[n].Value, with n taken from the
                     // counter rather than the key, so it relies on each row's extradata entries
                     // sharing this dictionary's key order.
-                    rows.Add(new GridRowDef(id, String.Format("extradata[{0}].Value", argIndex), "auto", "none"));
+                    rows.Add(new GridRowDef(id, String.Format("extradata[{0}].Value", argIndex), GridColumnType.AUTO, GridColumnSortType.NONE));
                     argIndex++;
                 }
             }
