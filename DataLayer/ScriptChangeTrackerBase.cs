@@ -123,10 +123,10 @@ namespace Galtarix.GALNEREL.DataLayer
             expanded = group.IsExpanded;
         }
 
-        public void ScriptGroupGetText(string name, ref string rext)
+        public void ScriptGroupGetText(string name, ref string text)
         {
             var group = Layout.FindGroup(name);
-            rext = group.Text;
+            text = group.Text;
         }
 
         public void ScriptGroupGetVisible(string name, ref bool visible)
